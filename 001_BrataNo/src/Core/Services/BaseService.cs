@@ -1,0 +1,9 @@
+namespace BrataNo.Core.Services
+{
+    public abstract class BaseService
+    {
+        protected BaseService()
+        {
+        }
+    }
+}

@@ -1,0 +1,345 @@
+using BrataNo.Core.Common.Crypto;
+using BrataNo.Core.Common.Wrapper.DataRequest;
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Runtime.Serialization.Json;
+using System.Text;
+
+namespace BrataNo.Core.WinService
+{
+    /// <summary>
+    /// Client for the local service pipe: each public call sets one field on the pending command,
+    /// sends it, and starts a fresh command afterwards.
+    /// </summary>
+    public class AAWinService : IDisposable
+    {
+        private JsonAppCommands appCommands = new JsonAppCommands();
+        public static Int32 ProcessFailed { get { return -101; } }
+
+        /// <summary>
+        /// Serializes the command to JSON, encrypts it with AES and sends it as one Base64 line;
+        /// the reply is only read after the server greets with "S2Service". Without that greeting
+        /// nothing is sent and an empty string is returned.
+        /// </summary>
+        private String sendMessage(JsonAppCommands appCommands)
+        {
+
+            NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
+            String readLine = "";
+            String jsonStr = "";
+
+            DataContractJsonSerializer jsonSer = new DataContractJsonSerializer(typeof(JsonAppCommands));
+            MemoryStream stream = new MemoryStream();
+            jsonSer.WriteObject(stream, appCommands);
+            stream.Position = 0;
+            StreamReader myStreamReader = new StreamReader(stream);
+            jsonStr = myStreamReader.ReadToEnd();
+            myStreamReader.Close();
+            stream.Close();
+            // The key bytes are the UTF-8 encoding of this literal, so the service side must use
+            // the same string.
+            String x = Convert.ToBase64String(AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(jsonStr), Encoding.UTF8.GetBytes("AES_KEY_PLACEHOLDER")));
+
+            if (!pipeClient.IsConnected)
+                pipeClient.Connect(3000);
+            StreamReader sr = new StreamReader(pipeClient);
+            StreamWriter sw = new StreamWriter(pipeClient);
+
+            string temp = sr.ReadLine();
+            if (temp == "S2Service")
+            {
+                try
+                {
+                    sw.WriteLine(x);
+                    sw.Flush();
+                }
+                catch (Exception ex)
+                {
+                    throw ex;
+                }
+                try
+                {
+                  
+                    // Lines before "Done" are skipped; the one line after it is the result. If the
+                    // server closes first, ReadLine returns null and Equals throws.
+                    while (!temp.Equals("Done"))
+                    {
+                        temp = sr.ReadLine();
+                    }
+                    readLine = sr.ReadLine();
+                   
+                    pipeClient.Close();
+                }
+                catch (Exception ex)
+                {
+                    throw ex;
+                }
+            }
+           
+            // Reset so fields set for this call are not sent again with the next command.
+            this.appCommands = new JsonAppCommands();
+            return readLine;
+        }
+        public Boolean SetUpCitrixRegistry()
+        {
+            bool response = true;
+            appCommands.setUpCitrixRegistry = true;
+            sendMessage(appCommands);
+            return response;
+        }
+
+        public Boolean KillAllAuthManSvr()
+        {
+            bool response = true;
+            appCommands.killAllAuthManSvr = true;
+            sendMessage(appCommands);
+            return response;
+        }
+
+        /// <summary>
+        /// Any reply other than "0" counts as success, including an empty one.
+        /// </summary>
+        public Boolean SaveBaseUrl(String baseUrl)
+        {
+       
+            appCommands.saveBaseUrl = baseUrl;
+            String readLine = sendMessage(appCommands);
+            bool response;
+            // The "true" check adds nothing, since "true" is not "0"; only "0" gives false.
+            if (readLine.Equals("true") || !readLine.Equals("0"))
+            {
+                response = true;
+            }
+            else
+            {
+                response = false;
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// A reply that is not an integer, including an empty one, is returned as 0.
+        /// </summary>
+        public Int32 InstallVmware(String filePath)
+        {
+            Int32 response = 0;
+            appCommands.installVmware = filePath;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }catch(Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+
+        public Int32 InstallParallels(String filePath)
+        {
+            Int32 response = 0;
+            appCommands.installParallels = filePath;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+
+        public Int32 InstallPlayer(String filePath)
+        {
+            Int32 response = 0;
+            appCommands.installPlayer = filePath;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+        public Int32 UpdatePlayer(String filePath)
+        {
+            Int32 response = 0;
+            appCommands.updatePlayer = filePath;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+
+        public Boolean GenerateAndSaveGuid()
+        {
+            bool response = true;
+            appCommands.generateAndSaveGuid = true;
+            String readLine = sendMessage(appCommands);
+            if (readLine.Equals("true") || !readLine.Equals("0"))
+            {
+                response = true;
+            }
+            else
+            {
+                response = false;
+            }
+            return response;
+        }
+
+        internal int InstallFilePackage(string m_packageFolder, string m_installationFolder)
+        {
+            Int32 response = 0;
+            appCommands.installFilePackage = new JsonFilePackageFolder();
+            appCommands.installFilePackage.packageFolder = m_packageFolder;
+            appCommands.installFilePackage.installationFolder = m_installationFolder;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+
+        internal bool SaveInstitutionIdAndUrl(String institutionId, String baseURL)
+        {
+            bool response = true;
+            appCommands.saveInstitutionIdAndUrl = new JsonInstitutionData();
+            appCommands.saveInstitutionIdAndUrl.institutionId = institutionId;
+            appCommands.saveInstitutionIdAndUrl.baseUrl = baseURL;
+            string readLine = sendMessage(appCommands);
+            if (readLine.Equals("true") || !readLine.Equals("0"))
+            {
+                response = true;
+            }
+            else
+            {
+                response = false;
+            }
+            return response;
+        }
+
+        internal void UpdateVersion(string m_version)
+        {
+            appCommands.updateVersion = m_version;
+            sendMessage(appCommands);
+        }
+
+        internal int UninstallUpgradeApp()
+        {
+            Int32 response = 0;
+            appCommands.uninstallUpgradeApp = true;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+
+        public int InstallRemoteDesktop(String filePath)
+        {
+            appCommands.installRemoteDesktop = filePath;
+            int response;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = 0;
+            }
+            return response;
+        }
+        public int InstallRemoteDesktopPerUser(String installerPath)
+        {
+            // ALLUSERS=2 with MSIINSTALLPERUSER=1 asks msiexec for a per-user install; /qn runs it
+            // with no UI.
+            return StartMsiInstallationProcess(installerPath, "/i \"" + installerPath + "\"" + " /qn ALLUSERS=2 MSIINSTALLPERUSER=1");
+        }
+        /// <summary>
+        /// Runs msiexec locally, not through the service, and waits for it to finish. 0 and 3010
+        /// are returned as is; any other exit code or a start failure gives ProcessFailed.
+        /// </summary>
+        int StartMsiInstallationProcess(string installerPath, string arguments)
+        {
+            try
+            {
+
+                System.Diagnostics.Process p = new System.Diagnostics.Process()
+                {
+                    StartInfo = { FileName = "msiexec.exe", 
+                                 Arguments = arguments}
+                };
+
+                p.Start();
+                p.WaitForExit();
+                int res = p.ExitCode;
+                switch (res)
+                {
+                    case 0:
+                    case 3010:
+                        return res;
+                }
+                return ProcessFailed;
+            }
+            catch (Exception e) {
+                return ProcessFailed;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+        /// <summary>
+        /// Unlike the other numeric calls, an unparsable reply gives -1 here, not 0.
+        /// </summary>
+        internal int GenerateAndSavePort(string userSid, int startPort)
+        {
+            appCommands.generateAndSavePort = new JsonPortData() { userSid = userSid, startPort = startPort};
+            Int32 response;
+            String responseStr = sendMessage(appCommands);
+            try
+            {
+                response = Int32.Parse(responseStr);
+            }
+            catch (Exception e)
+            {
+                response = -1;
+            }
+            return response;
+        }
+        public void DeletePortAssociation(String userSid)
+        {
+            appCommands.deletePortAssociation = userSid;
+            sendMessage(appCommands);
+            
+        }
+        public void RefreshPortAssociationAccessTime(String userSid)
+        {
+            appCommands.refreshPortAssociationAccessTime = userSid;
+            sendMessage(appCommands);
+        }
+    }
+}
