@@ -24,7 +24,7 @@ namespace InstallerTools
         public const string s2startupOld = "Elmerix Startup Task";
         public const string xmlStartup = "S2Startup.xml";
         public const string s2StartupTask = "JallaTiaLauncher.exe";
-        public const string divider = @"\";
+        public static readonly string divider = Path.DirectorySeparatorChar.ToString();
         public const string taskScheduler = "schtasks.exe";
         public const string commandNode = "//command:Command";
         public const string userNode = "//command:UserId";

@@ -1,12 +1,10 @@
 using BrataNo.Core.RequestClient.Program.Common;
-using BrataNo.Core.RequestClient.Utilities;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
 using System.Threading;
-using System.Windows;
 
 namespace BrataNo.Core.RequestClient.Program
 {
@@ -152,8 +150,6 @@ namespace BrataNo.Core.RequestClient.Program
             // synchronization context before the wait.
             if (Mutex.WaitOne(TimeSpan.Zero, true))
             {
-                var app = Application.Current;
-
                 // Without the event-log source nothing runs, because every step writes to that
                 // source.
                 if (EventLog.SourceExists(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE))
