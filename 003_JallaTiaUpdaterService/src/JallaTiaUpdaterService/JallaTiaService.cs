@@ -320,7 +320,7 @@ namespace JallaTiaUpdaterService
         async Task<string> Parse(string pMessage)
         {
             string response = "0";
-            var key = Encoding.UTF8.GetBytes("<pipe-message-key>");
+            var key = Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER");
             var crypto = AesCrypto.AesDecrypt(Convert.FromBase64String(pMessage), key);
             var str = Encoding.UTF8.GetString(crypto);
             

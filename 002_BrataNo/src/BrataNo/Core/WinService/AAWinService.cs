@@ -39,7 +39,7 @@ namespace BrataNo.Core.WinService
             stream.Close();
             // The key bytes are the UTF-8 encoding of this literal, so the service side must use
             // the same string.
-            String x = Convert.ToBase64String(AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(jsonStr), Encoding.UTF8.GetBytes("AES_KEY_PLACEHOLDER")));
+            String x = Convert.ToBase64String(AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(jsonStr), Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER")));
 
             if (!pipeClient.IsConnected)
                 pipeClient.Connect(3000);
