@@ -1,7 +1,6 @@
 using Ionic.Zip;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using BrataNo.Core.Common.Logger;
 using BrataNo.Core.Common.RegistryAccess;
 using BrataNo.Core.Context;
 using BrataNo.Core.Session;

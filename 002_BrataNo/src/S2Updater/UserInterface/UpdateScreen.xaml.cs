@@ -1,7 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
-using S2Extensions;
 
 namespace S2Updater.UserInterface {
   /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using BrataNo.Core.Common.Crypto;
-using BrataNo.Core.Common.Wrapper.Base;
 using BrataNo.Core.Common.Wrapper.DataRequest;
 using BrataNo.Core.Configuration;
 using BrataNo.Core.Configuration.Folders;

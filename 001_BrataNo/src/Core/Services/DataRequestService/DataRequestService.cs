@@ -7,17 +7,12 @@ using BrataNo.Core.Common.Wrapper.DataRequest;
 using BrataNo.Core.Logger;
 using BrataNo.Core.Common.Crypto;
 using Utilities.Json;
-using Utilities.Validator;
 using System.Net.Http;
 using Utilities.Http;
 using BrataNo.Core.CommonTypes.DataRequest;
-using BrataNo.Core.CommonTypes.DataRequest.Protocol;
 using BrataNo.Core.Common.CommonTypes.SessionValidation;
 using BrataNo.Core.Common.CommonTypes.Versioning;
-using Utilities.ValidationConfiguration;
 using System.Threading.Tasks;
-using BrataNo.Core.CommonTypes.Actions.LocalLaunch;
-using Utilities.Application;
 using BrataNo.Core.Common.CommonTypes.Generic;
 using BrataNo.Core.WinService;
 

@@ -3,7 +3,6 @@ using DataRequestService.Monitor.Data;
 using BrataNo.Core.Configuration;
 using BrataNo.Core.Configuration.Product;
 using BrataNo.Core.Logger;
-using Utilities.Exceptions;
 using Utilities.LogonSid;
 using BrataNo.Core.WinService;
 using System;

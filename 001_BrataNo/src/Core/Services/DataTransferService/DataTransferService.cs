@@ -1,7 +1,5 @@
-using BrataNo.Core.Common.CommonTypes.AdapterUpdate;
 using BrataNo.Core.Common.RegistryAccess;
 using BrataNo.Core.Common.Wrapper.DataRequest;
-using BrataNo.Core.Common.Wrapper.DataResponse;
 using BrataNo.Core.Configuration;
 using BrataNo.Core.Configuration.Product;
 using BrataNo.Core.Logger;

@@ -336,7 +336,7 @@ namespace BrataNo.Core.Services.LauncherService
                 {
                     Logger.LogInformation(this, "msiexec successfully completed installation, but restart is required.");
 
-                    AlertLauncherInstalled(false, null, false);
+                    AlertLauncherInstalled(false, null, true);
                 }
                 else
                 {

@@ -6,7 +6,6 @@ using BrataNo.Core.Configuration.Folders;
 using BrataNo.Core.Configuration.Language;
 using BrataNo.Core.Configuration.Product;
 using BrataNo.Core.Context;
-using BrataNo.Core.CrossPlatform;
 using BrataNo.Core.Logger;
 using BrataNo.Core.Logger.WindowsLogger;
 using BrataNo.Core.Services;
@@ -31,7 +30,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Windows;
-using BrataNo.UserInterface.Views.Launcher.Properties;
 using Ionic.Zlib;
 
 namespace BrataNo.Core.Startup.Program

@@ -1,6 +1,4 @@
-using BrataNo.UserInterface.Controls.Home;
 using BrataNo.UserInterface.Views.Launcher;
-using BrataNo.UserInterface.Views.Launcher.Properties;
 using System.Windows.Controls;
 
 namespace BrataNo.UserInterface.Screens.Launcher

@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using BrataNo.Core.CommonTypes.Logger;
-using BrataNo.Core.CrossPlatform;
 using Ionic.Zip;
 using BrataNo.Core.Configuration.Folders;
-using BrataNo.Core.Configuration.APIRequests.DataUpload;
 using System.Diagnostics.Eventing.Reader;
 using BrataNo.Core.Logger.WindowsLogger;
 

@@ -1,0 +1,9 @@
+namespace BrataNo.Core.Services
+{
+    public enum RemoteDesktopInstallationStatus
+    {
+        NotInstalled,
+        NeedsUpdate,
+        UpToDate
+    }
+}
