@@ -39,7 +39,7 @@ namespace Utilities.LocalApplicationLauncher
                     return;
                 }
                 m_logger.LogInformation(this, "Starting local application " + executable);
-                Process.Start(new ProcessStartInfo(executable, parameters.LaunchParameters ?? string.Empty)
+                System.Diagnostics.Process.Start(new ProcessStartInfo(executable, parameters.LaunchParameters ?? string.Empty)
                 {
                     WorkingDirectory = string.IsNullOrEmpty(parameters.WorkingDirectory) ? Path.GetDirectoryName(executable) : parameters.WorkingDirectory,
                     UseShellExecute = true

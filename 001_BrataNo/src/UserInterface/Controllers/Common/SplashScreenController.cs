@@ -17,7 +17,7 @@ namespace BrataNo.UserInterface.Controllers.Common
         /// The registered property name differs from the CLR wrapper name, so XAML bindings must
         /// use the registered name to reach this value.
         /// </summary>
-        public static readonly DependencyProperty SplashScreenStatusTextProperty = DependencyProperty.Register("SplashScreenStatusTextEnabled", typeof(string), typeof(SplashScreenController));
+        public static readonly DependencyProperty SplashScreenStatusTextProperty = DependencyProperty.Register("SplashScreenStatusText", typeof(string), typeof(SplashScreenController));
 
         private DispatcherTimer m_timer;
 

@@ -69,7 +69,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
 
         public static readonly DependencyProperty CloseButtonTextProperty = DependencyProperty.Register("CloseButtonText", typeof(string), typeof(ValidationViewController));
 
-        public static readonly DependencyProperty RestartWindowsButtonTextProperty = DependencyProperty.Register("RestartWindowsText", typeof(string), typeof(ValidationViewController));
+        public static readonly DependencyProperty RestartWindowsButtonTextProperty = DependencyProperty.Register("RestartWindowsButtonText", typeof(string), typeof(ValidationViewController));
 
         public static readonly DependencyProperty MainStateTextProperty = DependencyProperty.Register("MainStateText", typeof(string), typeof(ValidationViewController));
 
@@ -1262,7 +1262,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
 
         private void OnVersioningDataAquired(object sender, VersioningDataAquiredEventArgs e)
         {
-            if (e.Status == VersioningDataAquiredStatuses.Success)
+            if (e.Status == VersioningDataAquiredStatus.Success)
             {
                 Logger.LogInformation(this, "Saving versioning request in the session.");
                 Session.UpgradeResponse = e.VersioningData;

@@ -10,6 +10,8 @@ namespace BrataNo.Core.Common.Wrapper.DataRequest
 		[DataMember(Name = "revision-id")] public string RevisionId { get; set; }
 
 		[DataMember(Name = "reboot-if-needed")] public bool RebootIfNeeded { get; set; }
+
+		[DataMember(Name = "launch-executable")] public string LaunchExecutable { get; set; }
 	}
 
 	[DataContract]

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace BrataNo.UserInterface.Views.Validation
+{
+    public partial class ValidationView : UserControl
+    {
+        public ValidationView()
+        {
+            InitializeComponent();
+        }
+    }
+}
