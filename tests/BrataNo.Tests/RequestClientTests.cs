@@ -30,7 +30,7 @@ namespace BrataNo.Tests
             {
                 var launcher = Process.Start(new ProcessStartInfo("mono", "JallaTiaLauncher.exe elmerixhub://QUJDRA==x")
                 {
-                    WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                    WorkingDirectory = TestEnvironment.TestFolder,
                     UseShellExecute = false,
                 });
                 Assert.True(launcher.WaitForExit(60000));

@@ -14,6 +14,7 @@ namespace BrataNo.Tests
     /// </summary>
     public static class TestEnvironment
     {
+        public static readonly string TestFolder = Path.GetDirectoryName(typeof(TestEnvironment).Assembly.Location);
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "bratano-tests-" + Guid.NewGuid().ToString("N"));
         public static readonly string RepositoryRoot = FindRepositoryRoot();
         public static readonly string SchtasksLog = Path.Combine(Root, "schtasks.log");
@@ -52,7 +53,7 @@ namespace BrataNo.Tests
 
         private static string FindRepositoryRoot()
         {
-            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string folder = TestFolder;
             while (!File.Exists(Path.Combine(folder, "BrataNo.sln")))
             {
                 folder = Path.GetDirectoryName(folder);

@@ -141,13 +141,13 @@ namespace BrataNo.Tests
         }
 
         [Fact]
-        public void ThumbprintIsLookedUpAtTheHubByMd5()
+        public async System.Threading.Tasks.Task ThumbprintIsLookedUpAtTheHubByMd5()
         {
             TestEnvironment.SetElmerixValue("BaseUrl", HubStandIn.Address + "/hub/");
             var hub = new service::JallaTiaUpdaterService.Utilities.Http.HubHttpClient();
 
-            Assert.Equal("a1b2c3d4e5f60718293a4b5c6d7e8f9012345678", hub.RetrieveThumbprintForFile("9e107d9d372bb6826bd81d3542a419d6").Result);
-            Assert.Null(hub.RetrieveThumbprintForFile("00000000000000000000000000000000").Result);
+            Assert.Equal("a1b2c3d4e5f60718293a4b5c6d7e8f9012345678", await hub.RetrieveThumbprintForFile("9e107d9d372bb6826bd81d3542a419d6"));
+            Assert.Null(await hub.RetrieveThumbprintForFile("00000000000000000000000000000000"));
         }
     }
 }

@@ -74,12 +74,16 @@ namespace Utilities.Http
             {
                 tokenSource = new System.Threading.CancellationTokenSource();
                 token = tokenSource.Token;
-                // Setting ReadTimeout throws InvalidOperationException on streams that do not
-                // support timeouts.
-                stream.ReadTimeout = (int)System.TimeSpan.FromMinutes(2).TotalMilliseconds;
+                // A stream that does not support timeouts (Mono's HTTP stream) relies on the delay
+                // alone.
+                int readTimeout = (int)System.TimeSpan.FromMinutes(2).TotalMilliseconds;
+                if (stream.CanTimeout)
+                {
+                    stream.ReadTimeout = readTimeout;
+                }
 
                 Task<int> readTask = stream.ReadAsync(buffer, offset, count);
-                var delayTask = Task.Delay(stream.ReadTimeout, token);
+                var delayTask = Task.Delay(readTimeout, token);
 
                 Task resultTask = await Task.WhenAny(readTask, delayTask);
                 if (resultTask == readTask)
