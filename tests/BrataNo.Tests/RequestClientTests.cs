@@ -35,17 +35,13 @@ namespace BrataNo.Tests
                 });
                 Assert.True(launcher.WaitForExit(60000));
                 Assert.Equal(0, launcher.ExitCode);
-                for (int i = 0; i < 100 && !File.Exists(received); i++)
-                {
-                    System.Threading.Thread.Sleep(100);
-                }
             }
             finally
             {
                 TestEnvironment.SetElmerixValue("InstallDir", null);
             }
 
-            Assert.Equal("QUJDRA==username:<EOF>", File.ReadAllText(received).Trim());
+            Assert.Equal(new[] { "QUJDRA==username:<EOF>" }, TestEnvironment.WaitForLines(received, 1));
         }
 
         [Fact]

@@ -51,6 +51,19 @@ namespace BrataNo.Tests
             }
         }
 
+        /// <summary>
+        /// The lines of a file that a started program writes, once it has at least count of them
+        /// (waiting up to ten seconds).
+        /// </summary>
+        public static string[] WaitForLines(string file, int count)
+        {
+            for (int i = 0; i < 100 && (!File.Exists(file) || File.ReadAllLines(file).Length < count); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            return File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+        }
+
         private static string FindRepositoryRoot()
         {
             string folder = TestFolder;
