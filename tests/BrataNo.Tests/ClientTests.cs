@@ -94,6 +94,24 @@ namespace BrataNo.Tests
             }, raised);
         }
 
+        /// <summary>
+        /// A request from the command line or the UDP monitor ends in "username:&lt;logon SID&gt;&lt;EOF&gt;";
+        /// only one for this logon session is processed (Mono has no logon SID: it is empty here).
+        /// </summary>
+        [Fact]
+        public void ManualRequestIsProcessedOnlyForThisLogonSession()
+        {
+            var requests = RequestService();
+            var raised = new List<string>();
+            requests.LocalLaunchRequestReceived += (s, e) => raised.Add(e.RequestData.RequestBody.Parameters.LaunchExe);
+            string request = ClientServices.Encrypt(ClientServices.Request("application-launch", "local", "{\"launch-exe\":\"/bin/true\"}"));
+
+            requests.ProcessManualRequest(request + "username:S-1-5-5-0-999<EOF>");
+            requests.ProcessManualRequest(request + "username:<EOF>");
+
+            Assert.Equal(new[] { "/bin/true" }, raised);
+        }
+
         [Fact]
         public async Task SessionIsValidatedWithTheHubsConfigurationAndRefusedForAnUnknownSession()
         {
