@@ -3,12 +3,12 @@ using BrataNo.Core.Configuration;
 using BrataNo.Core.Configuration.Language;
 using BrataNo.Core.Logger;
 using BrataNo.Core.WinService;
-using S2Updater.Common;
+using BrataNo.Core.Services.DataTransferService.Package;
 using S2Updater.Managers;
 using S2Updater.Web;
 using System;
 using System.ComponentModel;
-using System.Configuration;
+using ConfigurationManager = System.Configuration.ConfigurationManager;
 using System.IO;
 using System.Linq;
 using System.Windows;
@@ -235,22 +235,23 @@ namespace S2Updater.UserInterface
             string downloadSourcePath = Path.Combine(Path.GetTempPath(), S2DownloadPackage);
             // Null when the InstallDir value is missing; PackageManager receives that as is.
             string currentInstallPath = GetRegistryProperty(InstallDirProperty);
-            m_packageManager = new PackageManager(downloadSourcePath, TemporaryUpdateFolder, currentInstallPath, m_logger, m_languageData);
+            m_packageManager = new PackageManager(downloadSourcePath, TemporaryUpdateFolder, currentInstallPath, m_logger);
 
-            m_packageManager.UpdateUnpackingProgressChanged += OnUpdateUnpackingProgressChanged;
-            m_packageManager.UpdateUnpackingProgressErrorChanged += OnUpdateUnpackingProgressErrorChanged;
+            m_packageManager.PackageApplyProgressChanged += OnUpdateUnpackingProgressChanged;
+            m_packageManager.PackageApplyProgressErrorChanged += OnUpdateUnpackingProgressErrorChanged;
             // UpdateCompleted closes the app. It is not unsubscribed in DisposeApplication, unlike
             // the two progress events.
-            m_packageManager.UpdateCompleted += OnUpdateCompleted;
+            m_packageManager.PackageApplyCompleted += OnUpdateCompleted;
 
             // 2. Extract the package
             bool outcome = m_packageManager.ExtractPackage();
             
-            // On failure the worker is only asked to cancel; any error display is left to the
-            // PackageManager error event.
+            // On failure the worker is asked to cancel and the error is shown; the package
+            // manager reports only a missing package through its error event.
             if (!outcome)
             {
                 DisposeWorker();
+                m_controller.SetErrorStage(m_languageData.InvalidPackageFileFormat);
             }
         }
 
@@ -383,14 +384,14 @@ namespace S2Updater.UserInterface
             InvokeInGuiThread(() => DisposeApplication());
         }
 
-        private void OnUpdateUnpackingProgressChanged(object sender, S2Updater.Common.Types.ProgressEventArgs e)
+        private void OnUpdateUnpackingProgressChanged(object sender, int e)
         {
-            m_controller.UpdateProgressValue(e.ProgressValue);
+            m_controller.UpdateProgressValue(e);
         }
 
-        private void OnUpdateUnpackingProgressErrorChanged(object sender, S2Updater.Common.Types.ProgressErrorEventArgs e)
+        private void OnUpdateUnpackingProgressErrorChanged(object sender, EventArgs e)
         {
-            m_controller.SetErrorStage(e.ProgressError);
+            m_controller.SetErrorStage(m_languageData.InvalidPackageFileFormat);
         }
 
         private void OnDownloadWorkerDoWork(object sender, DoWorkEventArgs e)
@@ -490,8 +491,8 @@ namespace S2Updater.UserInterface
 
             if (m_packageManager != null)
             {
-                m_packageManager.UpdateUnpackingProgressChanged -= OnUpdateUnpackingProgressChanged;
-                m_packageManager.UpdateUnpackingProgressErrorChanged -= OnUpdateUnpackingProgressErrorChanged;
+                m_packageManager.PackageApplyProgressChanged -= OnUpdateUnpackingProgressChanged;
+                m_packageManager.PackageApplyProgressErrorChanged -= OnUpdateUnpackingProgressErrorChanged;
                 m_packageManager = null;
             }
 
