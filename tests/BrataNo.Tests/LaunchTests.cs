@@ -87,10 +87,20 @@ namespace BrataNo.Tests
         }
 
         [Fact]
-        public void PlayerIsUpToDateFromItsMinimumVersion()
+        public async Task PlayerIsUpToDateFromItsMinimumVersionAndAnInstalledOneGoesOnToItsUpdate()
         {
             var launcher = ClientServices.Create(new LauncherServiceFactory(ClientServices.Configuration, ClientServices.Logger));
             var player = new JsonUpgradeAppData { MinimumVersion = "9.1.0", LatestVersion = "9.2.0" };
+            using (var product = Registry.ClassesRoot.CreateSubKey(@"Installer\Products\C7BF6F322E1CB194191A40145D91B17C"))
+            {
+                product.SetValue("Version", 151060480);
+            }
+            var installed = new List<bool>();
+            launcher.LauncherInstalled += (s, e) => installed.Add(e.ToExecuteUpdate && e.VersioningData == player);
+            await launcher.InstallLauncher(player);
+            Registry.ClassesRoot.DeleteSubKeyTree(@"Installer\Products\C7BF6F322E1CB194191A40145D91B17C", false);
+            Assert.Equal(new[] { true }, installed);
+
             string key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products\C7BF6F322E1CB194191A40145D91B17C\InstallProperties";
             Registry.LocalMachine.DeleteSubKeyTree(key, false);
             Assert.False(launcher.IsUpToDate(player));

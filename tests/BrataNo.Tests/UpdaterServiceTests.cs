@@ -27,6 +27,31 @@ namespace BrataNo.Tests
         }
 
         [Fact]
+        public void ServiceStartExcludesTheInstallFolderFromWindowsDefenderOnWindows10Only()
+        {
+            string log = Path.Combine(TestEnvironment.NewFolder("defender"), "launch.log");
+            Environment.SetEnvironmentVariable("LAUNCH_LOG", log);
+            TestEnvironment.SetElmerixValue("InstallDir", "/opt/elmerix");
+            try
+            {
+                using (var windows = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion"))
+                {
+                    windows.SetValue("CurrentMajorVersionNumber", 6, RegistryValueKind.DWord);
+                    new service::JallaTiaUpdaterService.JallaTiaService().Dispose();
+                    windows.SetValue("CurrentMajorVersionNumber", 10, RegistryValueKind.DWord);
+                    new service::JallaTiaUpdaterService.JallaTiaService().Dispose();
+                    windows.DeleteValue("CurrentMajorVersionNumber");
+                }
+            }
+            finally
+            {
+                TestEnvironment.SetElmerixValue("InstallDir", null);
+            }
+
+            Assert.Equal(new[] { "powershell.exe -NoProfile -NonInteractive -Command Add-MpPreference -ExclusionPath '/opt/elmerix'" }, File.ReadAllLines(log));
+        }
+
+        [Fact]
         public void RegistryCommandsWriteWhereTheClientReadsAndTellWhetherTheInstitutionChanged()
         {
             Assert.True(new UpdaterContractService().SaveBaseUrl("http://127.0.0.1:1/first/"));
