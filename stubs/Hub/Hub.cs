@@ -70,7 +70,7 @@ public static class Hub
             }
             else
             {
-                Reply(context, RdpLaunch(path.Split('/').Last()));
+                context.Response.StatusCode = 404;
             }
             return;
         }
@@ -166,22 +166,6 @@ public static class Hub
             ["token-contents"] = token,
             ["cp-application-guid"] = launch["cp-application-guid"],
             ["content-length"] = token.Length / 2
-        });
-    }
-
-    private static JObject RdpLaunch(string token)
-    {
-        JToken rdp = Data["rdp"][token];
-        if (rdp == null)
-        {
-            return Envelope("microsoft-wvd-launch-response", false, Failure("404", "Unknown token " + token));
-        }
-        byte[] contents = Encoding.UTF8.GetBytes((string)rdp["contents"]);
-        return Envelope("microsoft-wvd-launch-response", true, new JObject
-        {
-            ["rdp-contents"] = Convert.ToBase64String(contents),
-            ["content-length"] = contents.Length,
-            ["username"] = rdp["username"]
         });
     }
 

@@ -1,9 +1,12 @@
 extern alias client;
+extern alias service;
 
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using client::BrataNo.Core.Common.CommonTypes.SessionValidation;
 using client::BrataNo.Core.Common.CommonTypes.Versioning;
@@ -16,13 +19,15 @@ using client::BrataNo.Core.Services.DataRequestService;
 using client::BrataNo.Core.Services.DataTransferService;
 using client::BrataNo.Core.Services.VerificationService;
 using client::Utilities.MessageDownloader;
+using Microsoft.Win32;
 using Xunit;
 
 namespace BrataNo.Tests
 {
     /// <summary>
     /// The client's start-up, request intake, session validation and transfer jobs, through the
-    /// services as Program.Main creates them. WPF, the logon SID and the service pipe do not run here.
+    /// services as Program.Main creates them. WPF and the logon SID do not run here, nor the service's
+    /// message-mode pipe: a plain pipe hands its command to JallaTiaService.Parse.
     /// </summary>
     public class ClientTests
     {
@@ -112,6 +117,28 @@ namespace BrataNo.Tests
             Assert.Equal(new[] { "/bin/true" }, raised);
         }
 
+        /// <summary>
+        /// One exchange of the service's pipe protocol, the command carried out by JallaTiaService.Parse.
+        /// </summary>
+        private static Task AnswerOneServiceCommand()
+        {
+            var service = new service::JallaTiaUpdaterService.JallaTiaService();
+            MethodInfo parse = service.GetType().GetMethod("Parse", BindingFlags.NonPublic | BindingFlags.Instance);
+            var server = new NamedPipeServerStream("S2ServicePipe", PipeDirection.InOut, 1);
+            return Task.Run(async () =>
+            {
+                using (server)
+                {
+                    server.WaitForConnection();
+                    var writer = new StreamWriter(server) { AutoFlush = true };
+                    writer.WriteLine("S2Service");
+                    string response = await (Task<string>)parse.Invoke(service, new object[] { new StreamReader(server).ReadLine() });
+                    writer.WriteLine("Done");
+                    writer.WriteLine(response);
+                }
+            });
+        }
+
         [Fact]
         public async Task SessionIsValidatedWithTheHubsConfigurationAndRefusedForAnUnknownSession()
         {
@@ -125,10 +152,17 @@ namespace BrataNo.Tests
             await requests.GetValidationConfiguration(configurationUrl);
             var exes = ClientServices.Await(configuration).ResponseData.AdditionalInfo.LocalApplications.FullpathExes.ToList();
 
+            using (var windows = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion"))
+            {
+                windows.DeleteValue("S2WindowsId", false);
+            }
+            Task servicePipe = AnswerOneServiceCommand();
             var sent = new TaskCompletionSource<SessionValidationEventArgs>();
             requests.ValidationDataSent += (s, e) => sent.TrySetResult(e);
             Assert.True(verification.ValidateSession("session-1", HubStandIn.Address + "/hub/validate", configurationUrl, exes, null, null, null));
             var data = ClientServices.Await(sent).ValidationData.ClientActionResponse.JsonValidationData;
+            Assert.True(servicePipe.Wait(TimeSpan.FromSeconds(5)));
+            Assert.True(Guid.TryParse(data.JsonDeviceInfo.DeviceId, out _));
             Assert.Equal("session-1", data.SessionId);
             Assert.Equal(Environment.MachineName, data.JsonDeviceInfo.DeviceName);
             Assert.Equal(new[] { "/bin/sh" }, data.JsonAdditionalInfo.LocalApplications.FullpathExes);

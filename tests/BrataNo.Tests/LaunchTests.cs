@@ -117,7 +117,7 @@ namespace BrataNo.Tests
         }
 
         [Fact]
-        public void VmwareAndParallelsAreCheckedAgainstTheMinimumVersionAndProtocolLaunchNeedsARegisteredClient()
+        public void VmwareAndParallelsAreCheckedAgainstTheMinimumVersionNotReinstalledWhenUpToDateAndProtocolLaunchNeedsARegisteredClient()
         {
             var vmware = ClientServices.Create(new VmwareServiceFactory(ClientServices.Configuration, ClientServices.Logger));
             var parallels = ClientServices.Create(new ParallelsServiceFactory(ClientServices.Configuration, ClientServices.Logger));
@@ -137,6 +137,11 @@ namespace BrataNo.Tests
             Assert.True(vmware.IsUpToDate(Versions));
             Assert.True(parallels.IsUpToDate(Versions));
             Assert.False(parallels.IsUpdateNeeded(Versions));
+            var installed = new TaskCompletionSource<bool>();
+            vmware.VmwareInstallationSuccess += (s, e) => installed.TrySetResult(true);
+            vmware.VmwareInstallationError += (s, e) => installed.TrySetResult(false);
+            vmware.InstallOrUpdateLauncher(Versions);
+            Assert.True(ClientServices.Await(installed));
 
             var events = new List<string>();
             vmware.VmwareLaunchProgress += (s, e) => events.Add("progress");

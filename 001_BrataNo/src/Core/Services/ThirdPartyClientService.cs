@@ -78,7 +78,7 @@ namespace BrataNo.Core.Services
         }
 
         /// <summary>
-        /// Downloads the installer for this OS and has the service install it; completed gets
+        /// Unless the client is up to date, downloads the installer for this OS and has the service install it; completed gets
         /// msiexec's code (0 done, positive: restart needed) or a negative one on any failure.
         /// </summary>
         protected void InstallInBackground(JsonUpgradeAppData versioningData, Func<AAWinService, string, int> install, Action<int> completed)
@@ -88,18 +88,26 @@ namespace BrataNo.Core.Services
                 int exitCode = -1;
                 try
                 {
-                    Logger.LogInformation(this, "Installing or updating " + m_displayName);
-                    string link = Environment.Is64BitOperatingSystem ? versioningData.Links.Link64 : versioningData.Links.Link86;
-                    string installer = Path.Combine(Path.GetTempPath(), link.Substring(link.LastIndexOf('/') + 1));
-                    using (var client = new Utilities.Http.HttpClientWithProgress())
+                    if (IsUpToDate(versioningData))
                     {
-                        await client.StartDownload(link, installer);
+                        Logger.LogInformation(this, m_displayName + " is installed and up to date.");
+                        exitCode = 0;
                     }
-                    using (var service = new AAWinService())
+                    else
                     {
-                        exitCode = install(service, installer);
+                        Logger.LogInformation(this, "Installing or updating " + m_displayName);
+                        string link = Environment.Is64BitOperatingSystem ? versioningData.Links.Link64 : versioningData.Links.Link86;
+                        string installer = Path.Combine(Path.GetTempPath(), link.Substring(link.LastIndexOf('/') + 1));
+                        using (var client = new Utilities.Http.HttpClientWithProgress())
+                        {
+                            await client.StartDownload(link, installer);
+                        }
+                        using (var service = new AAWinService())
+                        {
+                            exitCode = install(service, installer);
+                        }
+                        Logger.LogInformation(this, m_displayName + " installation ended with " + exitCode);
                     }
-                    Logger.LogInformation(this, m_displayName + " installation ended with " + exitCode);
                 }
                 catch (Exception ex)
                 {

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using BrataNo.Core.Common.RegistryAccess;
 using BrataNo.Core.Common.Wrapper.DataRequest;
 using BrataNo.Core.Logger;
+using BrataNo.Core.WinService;
 
 namespace Utilities.MachineInfo
 {
@@ -29,7 +30,7 @@ namespace Utilities.MachineInfo
         {
             return new JsonDeviceInfo
             {
-                DeviceId = RegistryReader.ReadFromRegistry(RegistryConstants.ElmerixWindowsIdKey, RegistryConstants.WindowsId),
+                DeviceId = DeviceId(),
                 DeviceName = Environment.MachineName,
                 DeviceType = DeviceType,
                 DeviceLocalIp = LocalIp(),
@@ -41,6 +42,31 @@ namespace Utilities.MachineInfo
                 OsArchitecture = Environment.Is64BitOperatingSystem ? 64 : 32,
                 Hardware = Hardware(),
             };
+        }
+
+        /// <summary>
+        /// The id the service keeps for this Windows installation; when it is missing, the service
+        /// is asked once to create it. A failing service call leaves it empty.
+        /// </summary>
+        private string DeviceId()
+        {
+            string deviceId = RegistryReader.ReadFromRegistry(RegistryConstants.ElmerixWindowsIdKey, RegistryConstants.WindowsId);
+            if (string.IsNullOrEmpty(deviceId))
+            {
+                try
+                {
+                    using (var service = new AAWinService())
+                    {
+                        service.GenerateAndSaveGuid();
+                    }
+                    deviceId = RegistryReader.ReadFromRegistry(RegistryConstants.ElmerixWindowsIdKey, RegistryConstants.WindowsId);
+                }
+                catch (Exception e)
+                {
+                    m_logger.LogWarning(this, "Unable to have the device id created by the service: " + e.Message);
+                }
+            }
+            return deviceId;
         }
 
         /// <summary>

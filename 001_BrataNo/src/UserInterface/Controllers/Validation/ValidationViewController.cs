@@ -207,11 +207,12 @@ namespace BrataNo.UserInterface.Controllers.Validation
         {
             this.Logger.LogInformation(this, "Launcher successfully updated");
 
-            // If restart is not required, show the "Gathering device info" state
+            // If restart is not required, show the "Gathering device info" state and launch
             if (!e.ToRestart)
             {
                 InvokeInGuiThread(this.SetLauncherUpdatedState);
                 Task.Delay(100);
+                this.Services.ComService.ExecuteCloudpagingLaunchRequest(m_launchRequest, Session.DeviceInfo);
             }
             else
             {
