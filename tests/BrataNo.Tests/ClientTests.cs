@@ -18,6 +18,8 @@ using client::BrataNo.Core.Services;
 using client::BrataNo.Core.Services.DataRequestService;
 using client::BrataNo.Core.Services.DataTransferService;
 using client::BrataNo.Core.Services.VerificationService;
+using client::BrataNo.Core.WinService;
+using client::BrataNo.Core.Wvd.Resources;
 using client::Utilities.MessageDownloader;
 using Microsoft.Win32;
 using Xunit;
@@ -101,7 +103,8 @@ namespace BrataNo.Tests
 
         /// <summary>
         /// A request from the command line or the UDP monitor ends in "username:&lt;logon SID&gt;&lt;EOF&gt;";
-        /// only one for this logon session is processed (Mono has no logon SID: it is empty here).
+        /// only one for this logon session is processed (Mono has no logon SID: it is empty here),
+        /// and one without the user marker before the end marker is dropped.
         /// </summary>
         [Fact]
         public void ManualRequestIsProcessedOnlyForThisLogonSession()
@@ -113,6 +116,8 @@ namespace BrataNo.Tests
 
             requests.ProcessManualRequest(request + "username:S-1-5-5-0-999<EOF>");
             requests.ProcessManualRequest(request + "username:<EOF>");
+            requests.ProcessManualRequest(request + "<EOF>username:");
+            requests.ProcessManualRequest("request<EOF>");
 
             Assert.Equal(new[] { "/bin/true" }, raised);
         }
@@ -171,6 +176,43 @@ namespace BrataNo.Tests
             requests.DataRequestError += (s, e) => refused.TrySetResult(true);
             verification.ValidateSession("session-unknown", HubStandIn.Address + "/hub/validate", configurationUrl, exes, null, null, null);
             Assert.True(ClientServices.Await(refused));
+
+            TestEnvironment.SetElmerixValue("BaseUrl", null);
+            var failed = new TaskCompletionSource<SessionValidationEventArgs>();
+            verification.SessionValidationError += (s, e) => failed.TrySetResult(e);
+            Assert.False(verification.ValidateSession("session-1", "", configurationUrl, exes, null, null, null));
+            Assert.Null(ClientServices.Await(failed).ValidationUri);
+        }
+
+        [Fact]
+        public void ACommandThatDidNotReachTheServiceIsNotSentAgainWithTheNextOne()
+        {
+            var service = new AAWinService();
+            Assert.ThrowsAny<Exception>(() => service.SaveBaseUrl("http://127.0.0.1:1/stale/"));
+
+            Task servicePipe = AnswerOneServiceCommand();
+            Assert.True(service.GenerateAndSaveGuid());
+            Assert.True(servicePipe.Wait(TimeSpan.FromSeconds(5)));
+
+            Assert.Equal(HubStandIn.Address + "/hub/", Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Elmerix", "BaseUrl", null));
+        }
+
+        [Fact]
+        public void FileLoggerKeepsTheEntriesOfConcurrentCallers()
+        {
+            string file = Path.Combine(TestEnvironment.NewFolder("file-logger"), "client.log");
+            var logger = new client::BrataNo.Core.Logger.WindowsLogger.FileLogger(file);
+
+            Parallel.For(0, 200, i => logger.LogInformation(this, "entry " + i));
+
+            Assert.Equal(200, File.ReadAllLines(file).Length);
+        }
+
+        [Fact]
+        public void WvdSubscriptionsPrintWithoutTenantsOrResources()
+        {
+            Assert.EndsWith(", ", new Subscriptions { TenantCollection = new List<TenantCollection>() }.ToString());
+            Assert.EndsWith(", ", new TenantCollection().ToString());
         }
 
         [Fact]

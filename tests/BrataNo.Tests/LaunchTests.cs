@@ -181,8 +181,13 @@ namespace BrataNo.Tests
             var data = new JsonUpgradeAppData { MinimumVersion = "1.2.0" };
             string upgradeCodes = @"SOFTWARE\Classes\Installer\UpgradeCodes\15E4D53F33F0C6248B8AE3FCA4BDCFF5";
             string properties = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products\rdproduct\InstallProperties";
+            // Mono has no user SID, so this user's products lie under UserData\\Products; this
+            // one has no display name.
+            string userProduct = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\\Products\other-product";
+            Registry.LocalMachine.CreateSubKey(userProduct + @"\InstallProperties").Dispose();
             Registry.LocalMachine.DeleteSubKeyTree(upgradeCodes, false);
             Assert.False(remoteDesktop.IsLauncherInstalled());
+            Registry.LocalMachine.DeleteSubKeyTree(userProduct, false);
 
             using (var codes = Registry.LocalMachine.CreateSubKey(upgradeCodes))
             {

@@ -17,8 +17,19 @@ namespace BrataNo.Tests
     /// </summary>
     public class RequestClientTests
     {
+        private static int RunLauncher(string workingDirectory)
+        {
+            var launcher = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(TestEnvironment.TestFolder, "JallaTiaLauncher.exe") + "\" elmerixhub://QUJDRA==x")
+            {
+                WorkingDirectory = workingDirectory,
+                UseShellExecute = false,
+            });
+            Assert.True(launcher.WaitForExit(60000));
+            return launcher.ExitCode;
+        }
+
         [Fact]
-        public void LauncherStartsTheClientWithThePreparedRequest()
+        public void LauncherStartsTheClientWithThePreparedRequestAndOutlivesAMissingInstallFolder()
         {
             string installFolder = TestEnvironment.NewFolder("client");
             string received = Path.Combine(installFolder, "arguments.txt");
@@ -28,13 +39,7 @@ namespace BrataNo.Tests
             TestEnvironment.SetElmerixValue("InstallDir", installFolder);
             try
             {
-                var launcher = Process.Start(new ProcessStartInfo("mono", "JallaTiaLauncher.exe elmerixhub://QUJDRA==x")
-                {
-                    WorkingDirectory = TestEnvironment.TestFolder,
-                    UseShellExecute = false,
-                });
-                Assert.True(launcher.WaitForExit(60000));
-                Assert.Equal(0, launcher.ExitCode);
+                Assert.Equal(0, RunLauncher(TestEnvironment.TestFolder));
             }
             finally
             {
@@ -42,6 +47,7 @@ namespace BrataNo.Tests
             }
 
             Assert.Equal(new[] { "QUJDRA==username:<EOF>" }, TestEnvironment.WaitForLines(received, 1));
+            Assert.Equal(0, RunLauncher(TestEnvironment.NewFolder("no-install-folder")));
         }
 
         [Fact]

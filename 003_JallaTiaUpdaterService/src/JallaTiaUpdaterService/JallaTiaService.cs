@@ -58,6 +58,61 @@ namespace JallaTiaUpdaterService
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool GetNamedPipeClientProcessId(IntPtr Pipe, out uint ClientProcessId);
 
+        private static readonly Guid WintrustActionGenericVerifyV2 = new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustFileInfo
+        {
+            public int StructSize;
+            public string FilePath;
+            public IntPtr FileHandle;
+            public IntPtr KnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct WinTrustData
+        {
+            public int StructSize;
+            public IntPtr PolicyCallbackData;
+            public IntPtr SipClientData;
+            public int UiChoice;
+            public int RevocationChecks;
+            public int UnionChoice;
+            public IntPtr FileInfo;
+            public int StateAction;
+            public IntPtr StateData;
+            public string UrlReference;
+            public int ProvFlags;
+            public int UiContext;
+            public IntPtr SignatureSettings;
+        }
+
+        /// <summary>
+        /// Authenticode check by Windows: the file's signature must match its content and its
+        /// certificate must chain to a trusted root. No UI is shown and revocation is not checked.
+        /// </summary>
+        private static bool IsSignatureTrusted(string fileName)
+        {
+            var fileInfo = new WinTrustFileInfo { StructSize = Marshal.SizeOf(typeof(WinTrustFileInfo)), FilePath = fileName };
+            IntPtr fileInfoPointer = Marshal.AllocHGlobal(fileInfo.StructSize);
+            Marshal.StructureToPtr(fileInfo, fileInfoPointer, false);
+            try
+            {
+                // WTD_UI_NONE = 2, WTD_REVOKE_NONE = 0, WTD_CHOICE_FILE = 1
+                var trustData = new WinTrustData { StructSize = Marshal.SizeOf(typeof(WinTrustData)), UiChoice = 2, UnionChoice = 1, FileInfo = fileInfoPointer };
+                // INVALID_HANDLE_VALUE: there is no interactive user to ask.
+                return WinVerifyTrust(new IntPtr(-1), WintrustActionGenericVerifyV2, ref trustData) == 0;
+            }
+            finally
+            {
+                Marshal.DestroyStructure(fileInfoPointer, typeof(WinTrustFileInfo));
+                Marshal.FreeHGlobal(fileInfoPointer);
+            }
+        }
+
         public static uint GetNamedPipeClientProcID(NamedPipeServerStream pipeServer)
         {
             uint clientPID;
@@ -85,7 +140,7 @@ namespace JallaTiaUpdaterService
             return pipeSecurity;
         }
 
-        protected async void ServerThreadMethod()
+        protected void ServerThreadMethod()
         {
             NamedPipeServerStream namedPipeServer = null;
             StreamReader streamReader = null;
@@ -111,7 +166,7 @@ namespace JallaTiaUpdaterService
                 {
                     namedPipeServer.WaitForConnection();
                     var processId = GetNamedPipeClientProcID(namedPipeServer);
-                    Process clientProcess = Process.GetProcessById((int)processId);
+                    using Process clientProcess = Process.GetProcessById((int)processId);
                     var imagePath = clientProcess.MainModule.FileName;
                     EventLog.WriteEntry(EventLogCommon.S2UPDATER_SERVICE_LOG_SOURCE, "Received from " + imagePath, EventLogEntryType.Information);
                     string jallaTiaImagePath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) +
@@ -125,7 +180,7 @@ namespace JallaTiaUpdaterService
 
                         string parsedResult = streamReader.ReadLine();
 
-                        string response = await Parse(parsedResult);
+                        string response = Parse(parsedResult).GetAwaiter().GetResult();
                         streamWriter.WriteLine("Done");
                         streamWriter.Flush();
                         streamWriter.WriteLine(response);
@@ -210,7 +265,11 @@ namespace JallaTiaUpdaterService
         string GetThumbprintOfFile(string fileName)
         {
             EventLog.WriteEntry(EventLogCommon.S2UPDATER_SERVICE_LOG_SOURCE, "Extracting thumbprint of the file", EventLogEntryType.Information);
-            
+
+            if (!IsSignatureTrusted(fileName))
+            {
+                throw new CryptographicException("The signature of the file is not valid or not trusted: " + fileName);
+            }
             X509Certificate signer = X509Certificate.CreateFromSignedFile(fileName);
             X509Certificate2 signerCert = new X509Certificate2(signer.Handle);
 
@@ -320,16 +379,17 @@ namespace JallaTiaUpdaterService
         async Task<string> Parse(string pMessage)
         {
             string response = "0";
-            var key = Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER");
-            var crypto = AesCrypto.AesDecrypt(Convert.FromBase64String(pMessage), key);
-            var str = Encoding.UTF8.GetString(crypto);
-            
-            MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(str));
-            DataContractJsonSerializer deserializer = new DataContractJsonSerializer(typeof(JsonAppCommands));
-            var appCommands = (JsonAppCommands)deserializer.ReadObject(ms);
-            
-            if (pMessage.Length > 0)
+
+            if (!string.IsNullOrEmpty(pMessage))
             {
+                var key = Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER");
+                var crypto = AesCrypto.AesDecrypt(Convert.FromBase64String(pMessage), key);
+                var str = Encoding.UTF8.GetString(crypto);
+
+                MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(str));
+                DataContractJsonSerializer deserializer = new DataContractJsonSerializer(typeof(JsonAppCommands));
+                var appCommands = (JsonAppCommands)deserializer.ReadObject(ms);
+
                 EventLog.WriteEntry(EventLogCommon.S2UPDATER_SERVICE_LOG_SOURCE, "Received and parsing pipe message: " + str, EventLogEntryType.Information);
                 UpdaterContractService updaterContractServicea = new UpdaterContractService();
 

@@ -134,7 +134,7 @@ namespace InstallerTools
             // stop s2 service if it exists
             try
             {
-                var serviceController = new ServiceController("JallaTiaService");
+                using var serviceController = new ServiceController("JallaTiaService");
                 // Reading Status throws when the service does not exist; the empty catch turns
                 // that into "nothing to stop".
                 if (serviceController.Status != ServiceControllerStatus.Stopped)

@@ -109,7 +109,7 @@ namespace InstallerTools
 
         private void AddTask(string task, string taskName)
         {
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.FileName = taskScheduler;
 
             // /f replaces an existing task of the same name, so re-install overwrites rather than
@@ -126,7 +126,7 @@ namespace InstallerTools
         /// </summary>
         private void RemoveTask(string taskName)
         {
-            Process process = new Process
+            using Process process = new Process
             {
                 StartInfo =
                 {

@@ -49,6 +49,13 @@ namespace BrataNo.Core.Services
             {
                 try
                 {
+                    if (remoteDesktopData == null)
+                    {
+                        Logger.LogError(this, "Versioning data for Remote Desktop client is corrupted.");
+                        AlertSimpleEvent(RemoteDesktopInstallationError);
+                        return;
+                    }
+
                     bool needsUserVersionUpdate = false;
 
                     string uninstallString = GetSID();
@@ -67,13 +74,6 @@ namespace BrataNo.Core.Services
                     }
 
                     Logger.LogInformation(this, "Started installing or updating Remote Desktop client.");
-
-                    if (remoteDesktopData == null)
-                    {
-                        Logger.LogError(this, "Versioning data for Remote Desktop client is corrupted.");
-                        AlertSimpleEvent(RemoteDesktopInstallationError);
-                        return;
-                    }
 
                     RemoteDesktopInstallationStatus installationStatus = CheckRemoteDesktopStatus(remoteDesktopData);
 
@@ -228,15 +228,13 @@ namespace BrataNo.Core.Services
             {
                 this.Logger.LogInformation(this, "Executing Windows Remote Desktop launch request...");
 
-                RegistryKey userHive = null;
-
                 string feedId = "";
 
                 try
                 {
-                    RegistryKey keyNavigator = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, System.Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+                    using RegistryKey keyNavigator = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, System.Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
 
-                    userHive = keyNavigator.OpenSubKey(@"Software\Microsoft\RdClientRadc\" + request.RequestBody.Parameters.FeedUrl + "\\" + request.RequestBody.Parameters.UserId + "\\Feeds\\" + request.RequestBody.Parameters.TenantId);
+                    using RegistryKey userHive = keyNavigator.OpenSubKey(@"Software\Microsoft\RdClientRadc\" + request.RequestBody.Parameters.FeedUrl + "\\" + request.RequestBody.Parameters.UserId + "\\Feeds\\" + request.RequestBody.Parameters.TenantId);
 
                     if (userHive != null && userHive.GetValue("FeedId") != null)
                     {
@@ -363,9 +361,9 @@ namespace BrataNo.Core.Services
             }
             else
             {
-                RegistryKey keyNavigator = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+                using RegistryKey keyNavigator = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
 
-                RegistryKey subProducts = keyNavigator.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\" + SID + @"\Products");
+                using RegistryKey subProducts = keyNavigator.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\" + SID + @"\Products");
 
                 string[] subKeys = subProducts?.GetSubKeyNames();
 
@@ -373,15 +371,16 @@ namespace BrataNo.Core.Services
                 {
                     foreach (string subKeyName in subKeys)
                     {
-                        RegistryKey key = subProducts.OpenSubKey(subKeyName)?.OpenSubKey("InstallProperties");
+                        using RegistryKey product = subProducts.OpenSubKey(subKeyName);
+                        using RegistryKey key = product?.OpenSubKey("InstallProperties");
 
                         if (key != null)
                         {
-                            if (key.GetValue("DisplayName").ToString() == "Remote Desktop")
+                            if (key.GetValue("DisplayName")?.ToString() == "Remote Desktop")
                             {
-                                userVersion = key.GetValue("DisplayVersion").ToString();
+                                userVersion = key.GetValue("DisplayVersion")?.ToString();
 
-                                uninsatllString = key.GetValue("UninstallString").ToString();
+                                uninsatllString = key.GetValue("UninstallString")?.ToString();
                             }
                         }
                     }
@@ -471,7 +470,6 @@ namespace BrataNo.Core.Services
             if (!System.IO.File.Exists(installationFilePath))
             {
                 this.Logger.LogError(this, "File is not downloaded correctly.");
-                AlertSimpleEvent(RemoteDesktopInstallationError);
                 return null;
             }
 

@@ -14,8 +14,8 @@ namespace BrataNo.Core.WinService
 {
     /// <summary>
     /// Client for the local privileged service over the "S2ServicePipe" named pipe. Each call sets
-    /// one field on the shared command object and sends it. The object is reset after every
-    /// successful exchange, so instances are not thread safe.
+    /// one field on the shared command object and sends it. The object is reset as soon as it is
+    /// serialized, whether the exchange then succeeds or not, so instances are not thread safe.
     /// </summary>
     public class AAWinService : IDisposable
     {
@@ -37,15 +37,17 @@ namespace BrataNo.Core.WinService
 
         string sendMessage(JsonAppCommands appCommands)
         {
-            // A new pipe connection is made per message, and it is closed only on the success
-            // path.
-            NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
+            // A new pipe connection is made per message, and it is closed when the call ends.
+            using NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
             string svcOut = "";
             string jsonInput = "";
 
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(JsonAppCommands));
             MemoryStream ms = new MemoryStream();
             ser.WriteObject(ms, appCommands);
+            // Reset so the next call does not resend the command flags set for this one, even when
+            // this exchange fails.
+            this.appCommands = new JsonAppCommands();
             ms.Position = 0;
             StreamReader sr = new StreamReader(ms);
             jsonInput = sr.ReadToEnd();
@@ -96,8 +98,6 @@ namespace BrataNo.Core.WinService
                     throw ex;
                 }
             }
-            // Reset so the next call does not resend the command flags set for this one.
-            this.appCommands = new JsonAppCommands();
             return svcOut;
         }
 
@@ -125,9 +125,9 @@ namespace BrataNo.Core.WinService
             bool success;
             appCommands.saveBaseUrl = baseUrl;
             string result = sendMessage(appCommands);
-            // Only the exact reply "0" gives false. Any other text, including an empty string,
-            // gives true.
-            if (result.Equals("true") || !result.Equals("0"))
+            // Only the service's "true" gives true; "0" or no reply, when the service did not
+            // greet, gives false.
+            if (result.Equals("true"))
             {
                 success = true;
             }
@@ -145,12 +145,12 @@ namespace BrataNo.Core.WinService
             string stringResult = sendMessage(appCommands);
             try
             {
-                // A non-numeric or empty reply is read as 0.
+                // A non-numeric or empty reply is read as ProcessFailed.
                 result = int.Parse(stringResult);
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -166,7 +166,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -182,7 +182,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -198,7 +198,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -232,7 +232,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -272,7 +272,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -288,7 +288,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception)
             {
-                result = 0;
+                result = ProcessFailed;
             }
             return result;
         }
@@ -304,7 +304,7 @@ namespace BrataNo.Core.WinService
         {
             try
             {
-                Process MSIInstaller = new Process
+                using Process MSIInstaller = new Process
                 {
                     StartInfo =
                 {

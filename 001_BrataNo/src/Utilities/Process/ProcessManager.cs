@@ -30,8 +30,9 @@ namespace Utilities.Process
 
                 System.Diagnostics.Process.Start(processStartInfo);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw e;
             }
         }
 
@@ -75,7 +76,7 @@ namespace Utilities.Process
                 System.Diagnostics.ProcessStartInfo processStartInfo =
                     new System.Diagnostics.ProcessStartInfo(fullProcessName);
 
-                System.Diagnostics.Process proc = System.Diagnostics.Process.Start(processStartInfo);
+                using System.Diagnostics.Process proc = System.Diagnostics.Process.Start(processStartInfo);
                 proc.WaitForExit();
             }
             catch (Exception e)

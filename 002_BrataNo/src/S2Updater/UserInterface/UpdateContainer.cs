@@ -148,17 +148,16 @@ namespace S2Updater.UserInterface
                 }
                 else
                 {
-                    // System.Version throws on text that is not two to four numeric parts, and
-                    // also on null from the server; either way it escapes this async void method.
-                    Version installedVersion = new Version(extUpdaterVersion);
-                    Version serverVersion = new Version(serverExtUpdaterVersion);
+                    // A version that is not two to four numeric parts, or none from the server,
+                    // cannot be compared, so the previous version is replaced as if older.
+                    Version installedVersion;
+                    Version serverVersion;
 
                     // Installed version is newever or equal
-                    if (installedVersion >= serverVersion)
+                    if (Version.TryParse(extUpdaterVersion, out installedVersion) && Version.TryParse(serverExtUpdaterVersion, out serverVersion) && installedVersion >= serverVersion)
                     {
                         m_logger.LogInformation(this, "Current uprgrade app version is newer. Start its GUI.");
                         StartExternalUpdater();
-                        DisposeApplication();
                         return;
                     }
                     else
@@ -216,8 +215,10 @@ namespace S2Updater.UserInterface
             {
                 // Sucessfully started process
                 m_logger.LogInformation(this, "Started process: " + ExternalUpdaterProcessExe);
-                // On success only the window is hidden, not the app shut down.
+                // On success the window is hidden and the updater shuts down; on failure it stays
+                // open in the error state.
                 InvokeInGuiThread(() => HideUpdateScreen());
+                DisposeApplication();
             }
             else
             {
@@ -444,6 +445,12 @@ namespace S2Updater.UserInterface
 
         private void OnInstallerWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A cancelled or failed unpack leaves no package to install.
+            if (e.Cancelled || e.Error != null)
+            {
+                m_controller.SetErrorStage(m_languageData.InvalidPackageFileFormat);
+                return;
+            }
             InstallUpdatePackage();
         }
 

@@ -32,7 +32,7 @@ namespace S2Updater.UserInterface
             IsUpdateViewProgressState = false;
             // The view starts in neither the progress state nor an active error state until
             // ChangeUpdateStage or SetErrorStage is called.
-            IsUpdateViewErrorState = true;
+            IsUpdateViewErrorState = false;
 
             UpdateAvailableText = m_languageData.UpdaterMainUpdating;
             UpdateStatusText = string.Empty;

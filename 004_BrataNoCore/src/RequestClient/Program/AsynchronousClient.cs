@@ -93,7 +93,7 @@ namespace BrataNo.Core.RequestClient.Program
                 }
 
                 // Create a UDP client.  
-                UdpClient client = new UdpClient();
+                using UdpClient client = new UdpClient();
 
                 EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Port number: " + port.ToString(), EventLogEntryType.Information);
 

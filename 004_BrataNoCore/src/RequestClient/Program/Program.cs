@@ -45,7 +45,7 @@ namespace BrataNo.Core.RequestClient.Program
 
             string[] commandLineArgs = Environment.GetCommandLineArgs();
 
-            string processName = Path.Combine(InstallFolder(), S2_PROCESS);
+            string processName = Path.Combine(InstallFolder() ?? string.Empty, S2_PROCESS);
 
             // Nothing is started or forwarded while the updater runs for this user; the request is
             // dropped and only logged.

@@ -8,9 +8,8 @@ namespace BrataNo.Core.Logger.WindowsLogger
         {
             get
             {
-                // Uses a 12-hour "hh" clock with no AM/PM marker, so morning and evening times
-                // look the same.
-                return "yyyy-MMM-dd hh:mm:ss.fff";
+                // A 24-hour clock, so morning and evening times differ.
+                return "yyyy-MMM-dd HH:mm:ss.fff";
             }
         }
 

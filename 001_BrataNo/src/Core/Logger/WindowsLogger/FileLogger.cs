@@ -10,6 +10,7 @@ namespace BrataNo.Core.Logger.WindowsLogger
     public class FileLogger : BaseLogger
     {
         private string m_filePath;
+        private readonly object m_writeLock = new object();
         
         public FileLogger(string filePath)
             : base()
@@ -37,8 +38,8 @@ namespace BrataNo.Core.Logger.WindowsLogger
 
         protected override void LogInner(object sender, string message, LogLevelType type)
         {
-            // Reopens the file for each entry. Calls from several threads can collide because
-            // there is no lock.
+            // Reopens the file for each entry, one thread at a time.
+            lock (m_writeLock)
             using (StreamWriter sw = new StreamWriter(m_filePath, true))
             {
                 sw.WriteLine(DateTime.Now.ToString() + "\t" + sender.GetType().ToString() + "\t" + type.ToString() + "\t" + message);

@@ -310,10 +310,7 @@ namespace BrataNo.Core.Services.ComService
                     }
                 }
 
-                // Invoke the installation
-                appClass.InvokeMethod("Install", inParams, null);
-
-                // Use an observer to set a callback method
+                // Invoke the installation once, through an observer that sets a callback method
                 ManagementOperationObserver observer = new ManagementOperationObserver();
                 // Every call creates a new observer, so the removal finds nothing to detach; the
                 // add is what takes effect.
@@ -323,8 +320,9 @@ namespace BrataNo.Core.Services.ComService
 
                 // start the SCCM Install timer
                 m_sccm_install_timeout = false;
-                // The handler is attached on every install but removed only when the timer fires,
-                // so install calls that complete before the timeout leave extra handlers behind.
+                // A handler left by an install that completed before the timeout is detached first,
+                // so the timer has one handler.
+                m_sccm_install_timer.Elapsed -= OnSccmTimerEvent;
                 m_sccm_install_timer.Elapsed += new ElapsedEventHandler(OnSccmTimerEvent);
                 // 6000 ms is 6 seconds for the asynchronous Install to call back before it is
                 // reported as a launch error.
@@ -452,8 +450,8 @@ namespace BrataNo.Core.Services.ComService
                 // Query applications timer setup 
                 // Set the timeout variable
                 m_timer_timeout = false;
-                // Like the install timer, the handler is added on every query and removed only
-                // when the timer fires.
+                // Like the install timer, a handler left by an earlier query is detached first.
+                m_timer.Elapsed -= OnTimerEvent;
                 m_timer.Elapsed += new ElapsedEventHandler(OnTimerEvent);
                 // 3000 ms is 3 seconds; ApplicationFound restarts it, so it measures the gap
                 // between results rather than the total query time.
@@ -656,9 +654,9 @@ namespace BrataNo.Core.Services.ComService
                 {
                     Logger.LogInformation(this, "Found current application class");
                     var installationState = (string)obj.NewObject["InstallState"];
-                    // InProgressActions can be null when the object has no actions, and Length
-                    // would then throw in InstalledApplicationCheckFinished.
-                    var inProgressActions = (string[])obj.NewObject["InProgressActions"];
+                    // InProgressActions is null when the object has no actions; that is no pending
+                    // action.
+                    var inProgressActions = (string[])obj.NewObject["InProgressActions"] ?? new string[0];
 
                     Logger.LogInformation(this, "Current application installation status is : " + installationState);
 

@@ -171,19 +171,20 @@ namespace BrataNo.Core.Services.DataRequestService
             {
                 string receivedText = System.Text.Encoding.UTF8.GetString(bytesReceived);
                 ProcessIncomingMessage(receivedText);
-                u.BeginReceive(ReceiveCallback, state);
             }
+            u.BeginReceive(ReceiveCallback, state);
         }
 
         public void ProcessIncomingMessage(string message)
         {
             int eofPos = message.IndexOf("<EOF>");
-            if (eofPos > -1)
+            int pos = message.IndexOf(Username);
+            // The user marker has to stand before the end marker.
+            if (eofPos > -1 && pos > -1 && pos < eofPos)
             {
                 // Check the current user SID
                 string userSid = GetLogonSid.getLogonSid();
 
-                int pos = message.IndexOf(Username);
                 string destUserId = message.Remove(eofPos).Substring(pos + Username.Length);
                 Logger.LogInformation(this, "Message received for user : " + destUserId + " with user session ID : " + userSid);
                 if (destUserId.Equals(userSid))

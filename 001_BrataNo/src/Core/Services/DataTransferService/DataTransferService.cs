@@ -130,7 +130,9 @@ namespace BrataNo.Core.Services.DataTransferService
             try
             {               
                 Logger.LogInformation(this, "Started downloading update package from address : " + downloadUrl);
+                httpClientWithProgress.ProgressChanged -= OnDownloadProgressChanged;
                 httpClientWithProgress.ProgressChanged += OnDownloadProgressChanged;
+                httpClientWithProgress.DownloadCompleted -= OnDownloadFileCompleted;
                 httpClientWithProgress.DownloadCompleted += OnDownloadFileCompleted;
                 await httpClientWithProgress.StartDownload(downloadUrl, outputLocation);
             }

@@ -190,7 +190,7 @@ namespace BrataNo.Core.Services.VerificationService
                 if (validationBaseAddress == null)
                 {
                     Logger.LogInformation(this, "Failed to read base validation location.");
-                    return null;
+                    throw new InvalidOperationException("No return url and no base url to validate the session with.");
                 }
 
                 if (validationBaseAddress.EndsWith("/"))

@@ -103,14 +103,14 @@ namespace BrataNo.Core.Wvd.Resources
         public string ModelId { get; set; }
         
         /// <summary>
-        /// The resource list is not printed in full; only its first entry is appended after the
-        /// tenant fields.
+        /// The resource list is not printed in full; only its first entry, if any, is appended after
+        /// the tenant fields.
         /// </summary>
         public override string ToString()
         {
             return $"{base.ToString()}: {Type}, {LastUpdated}, {TenantId}, {Title}, " +
                 $"{Description}, {Url}, {LogoPath}, {SupportUrl}, {SupportPhoneNumber}," +
-                $" {PrivacyUrl}, {OperationResult}, {CurrentState}, {ModelId}, {RemoteResourceCollections[0].ToString()}";
+                $" {PrivacyUrl}, {OperationResult}, {CurrentState}, {ModelId}, {RemoteResourceCollections?.FirstOrDefault()}";
         }
     }
         
@@ -146,14 +146,14 @@ namespace BrataNo.Core.Wvd.Resources
 
         /// <summary>
         /// Username is printed before CurrentVersion, which is not declaration order. Anything
-        /// parsing this line must follow the order used here, and only the first tenant is
+        /// parsing this line must follow the order used here, and only the first tenant, if any, is
         /// included.
         /// </summary>
         public override string ToString()
         {
             return $"{base.ToString()}: {Type}, {Username}, {CurrentVersion}, {LastUpdated}, " +
                 $"{LastSuccessfulUpdate}, {Url}, {ModelId}, {ClaimsHint}, " +
-                $"{OperationResult}, {IsEmptyWorkspace}, {this.TenantCollection[0].ToString()}";
+                $"{OperationResult}, {IsEmptyWorkspace}, {this.TenantCollection?.FirstOrDefault()}";
         }
     }
 }

@@ -203,7 +203,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
             this.Services.RemoteDesktopService.RemoteDesktopInstallingOrUpdating += this.OnRemoteDesktopInstallingOrUpdating;
             this.Services.RemoteDesktopService.RemoteDesktopInstallationProgress += this.OnRemoteDesktopInstallationProgress;
         }
-        void OnLauncherUpdated(object sender, LauncherUpdatedEventArgs e)
+        async void OnLauncherUpdated(object sender, LauncherUpdatedEventArgs e)
         {
             this.Logger.LogInformation(this, "Launcher successfully updated");
 
@@ -211,7 +211,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
             if (!e.ToRestart)
             {
                 InvokeInGuiThread(this.SetLauncherUpdatedState);
-                Task.Delay(100);
+                await Task.Delay(100);
                 this.Services.ComService.ExecuteCloudpagingLaunchRequest(m_launchRequest, Session.DeviceInfo);
             }
             else
@@ -302,7 +302,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
 
             InvokeInGuiThread(this.Mediator.AlertLaunchRequestReceived);
 
-            m_launchRequest = e.RequestData;
+            m_currentRequest = m_launchRequest = e.RequestData;
             InvokeInGuiThread(this.SetLaunchRequestReceivedState);
 
             if (Session.UpgradeResponse == null)
@@ -824,7 +824,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
                         // Launch resource by calling SelfService.exe with launch line and system parameters
                         string commandLine = m_selfServiceLauncher + " " + launchLine + " " + launchInfo.CmdLineParams;
                         Logger.LogInformation(this, "Citrix method 'launch' is launching: " + commandLine);
-                        Process oProcess = new Process();
+                        using Process oProcess = new Process();
                         oProcess.StartInfo.FileName = m_selfServiceLauncher;
                         oProcess.StartInfo.Arguments = launchLine;
                         if (!string.IsNullOrEmpty(launchInfo.CmdLineParams))
@@ -856,7 +856,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
                     // Launch resource by calling SelfService.exe with "-qlaunch" param
                     string commandLine = m_selfServiceLauncher + " -qlaunch \"" + launchInfo.ResourceName + "\" \"" + launchInfo.CmdLineParams + "\"";
                     Logger.LogInformation(this, "Citrix method 'qlaunch' is launching: " + commandLine);
-                    Process oProcess = new Process();
+                    using Process oProcess = new Process();
                     oProcess.StartInfo.FileName = m_selfServiceLauncher;
                     oProcess.StartInfo.Arguments = " -qlaunch  \"" + EscapeQuotedArgument(launchInfo.ResourceName) + "\" \"" + EscapeQuotedArgument(launchInfo.CmdLineParams) + "\"";
                     try
@@ -1268,7 +1268,8 @@ namespace BrataNo.UserInterface.Controllers.Validation
                 Logger.LogInformation(this, "Saving versioning request in the session.");
                 Session.UpgradeResponse = e.VersioningData;
 
-                if (m_launchRequest != null && m_launchRequest.RequestBody.ApplicationType.Equals(JsonLaunchRequestTypes.CloudpagingLaunch))
+                // Only while the Cloudpaging request is the latest one; a later request replaces it.
+                if (m_launchRequest != null && m_currentRequest == m_launchRequest && m_launchRequest.RequestBody.ApplicationType.Equals(JsonLaunchRequestTypes.CloudpagingLaunch))
                 {
                     if (!e.skipLauncherInstaller)
                     {
@@ -1531,7 +1532,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
 
             Logger.LogInformation(this, "Starting " + m_selfServiceLauncher);
             bool processStarted = false;
-            Process oProcess = new Process();
+            using Process oProcess = new Process();
             oProcess.StartInfo.FileName = m_selfServiceLauncher;
             oProcess.StartInfo.Arguments = "-init -poll -exit";  // -exit is redundant in this case
 
@@ -1775,8 +1776,11 @@ namespace BrataNo.UserInterface.Controllers.Validation
                     if (m_citrixServersWeCareAboutDict.ContainsKey(host))
                     {
                         var citrixSiteFoundAlready = m_citrixServersWeCareAboutDict[host];
-                        DateTime lastRefTimeAlreadyAdded = DateTime.Parse(citrixSiteFoundAlready.lastRefreshTime, System.Globalization.CultureInfo.CurrentCulture);
-                        if (DateTime.Parse(msLastRefreshTime, System.Globalization.CultureInfo.CurrentCulture) > lastRefTimeAlreadyAdded)
+                        // A site without a readable last refresh time counts as never refreshed.
+                        DateTime lastRefTimeAlreadyAdded;
+                        DateTime.TryParse(citrixSiteFoundAlready.lastRefreshTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out lastRefTimeAlreadyAdded);
+                        DateTime lastRefTime;
+                        if (DateTime.TryParse(msLastRefreshTime, System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out lastRefTime) && lastRefTime > lastRefTimeAlreadyAdded)
                         {
                             CitrixServersIDStruct citrixSiteToAdd;
                             citrixSiteToAdd.serverID = citrixServerRegistry;

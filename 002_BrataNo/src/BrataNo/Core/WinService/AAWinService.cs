@@ -10,7 +10,7 @@ namespace BrataNo.Core.WinService
 {
     /// <summary>
     /// Client for the local service pipe: each public call sets one field on the pending command,
-    /// sends it, and starts a fresh command afterwards.
+    /// and a fresh command is started as soon as that one is serialized for sending.
     /// </summary>
     public class AAWinService : IDisposable
     {
@@ -25,13 +25,16 @@ namespace BrataNo.Core.WinService
         private String sendMessage(JsonAppCommands appCommands)
         {
 
-            NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
+            using NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
             String readLine = "";
             String jsonStr = "";
 
             DataContractJsonSerializer jsonSer = new DataContractJsonSerializer(typeof(JsonAppCommands));
             MemoryStream stream = new MemoryStream();
             jsonSer.WriteObject(stream, appCommands);
+            // Reset so fields set for this call are not sent again with the next command, even
+            // when this exchange fails.
+            this.appCommands = new JsonAppCommands();
             stream.Position = 0;
             StreamReader myStreamReader = new StreamReader(stream);
             jsonStr = myStreamReader.ReadToEnd();
@@ -77,8 +80,6 @@ namespace BrataNo.Core.WinService
                 }
             }
            
-            // Reset so fields set for this call are not sent again with the next command.
-            this.appCommands = new JsonAppCommands();
             return readLine;
         }
         public Boolean SetUpCitrixRegistry()
@@ -98,7 +99,7 @@ namespace BrataNo.Core.WinService
         }
 
         /// <summary>
-        /// Any reply other than "0" counts as success, including an empty one.
+        /// Only the service's "true" counts as success; "0" or no reply is a failure.
         /// </summary>
         public Boolean SaveBaseUrl(String baseUrl)
         {
@@ -106,8 +107,7 @@ namespace BrataNo.Core.WinService
             appCommands.saveBaseUrl = baseUrl;
             String readLine = sendMessage(appCommands);
             bool response;
-            // The "true" check adds nothing, since "true" is not "0"; only "0" gives false.
-            if (readLine.Equals("true") || !readLine.Equals("0"))
+            if (readLine.Equals("true"))
             {
                 response = true;
             }
@@ -119,7 +119,7 @@ namespace BrataNo.Core.WinService
         }
 
         /// <summary>
-        /// A reply that is not an integer, including an empty one, is returned as 0.
+        /// A reply that is not an integer, including an empty one, is returned as ProcessFailed.
         /// </summary>
         public Int32 InstallVmware(String filePath)
         {
@@ -131,7 +131,7 @@ namespace BrataNo.Core.WinService
                 response = Int32.Parse(responseStr);
             }catch(Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -147,7 +147,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -163,7 +163,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -178,7 +178,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -212,7 +212,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -252,7 +252,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -268,7 +268,7 @@ namespace BrataNo.Core.WinService
             }
             catch (Exception e)
             {
-                response = 0;
+                response = ProcessFailed;
             }
             return response;
         }
@@ -287,7 +287,7 @@ namespace BrataNo.Core.WinService
             try
             {
 
-                System.Diagnostics.Process p = new System.Diagnostics.Process()
+                using System.Diagnostics.Process p = new System.Diagnostics.Process()
                 {
                     StartInfo = { FileName = "msiexec.exe", 
                                  Arguments = arguments}

@@ -78,8 +78,8 @@ namespace BrataNo.Core.Modules.Loggers.WindowsLogger
                 }
                 catch (ArgumentException ex)
                 {
-                    // The message compared includes the log name, not the source name.
-                    if (ex.Message != "Source " + m_logName +
+                    // The message compared names the source that already exists.
+                    if (ex.Message != "Source " + m_logSource +
     " already exists on the local computer.")
                         throw ex;
                 }

@@ -15,13 +15,10 @@ namespace BrataNo.Core.Configuration.Application
     {
         public ApplicationConfiguration() { }
 
-        /// <summary>
-        /// The socketConfiguration argument is not stored. RequestSocketConfiguration stays null
-        /// until Prepare creates a default.
-        /// </summary>
         public ApplicationConfiguration(GeneralConfiguration generalConfiguration, RequestSocketConfiguration socketConfiguration)
         {
             GeneralConfiguration = generalConfiguration;
+            RequestSocketConfiguration = socketConfiguration;
         }
 
         /// <summary>

@@ -5,10 +5,7 @@ namespace BrataNo.Core.Logger.WindowsLogger
 
     public static class EventLogMessages
     {
-        /// <summary>
-        /// "hh" is a 12-hour clock with no AM/PM marker, so 01:00 and 13:00 look the same.
-        /// </summary>
-        private static string DateTimeFormat => "yyyy-MMM-dd hh:mm:ss.fff";
+        private static string DateTimeFormat => "yyyy-MMM-dd HH:mm:ss.fff";
         private static string TraceException => "{0} {1} Exception. Message: '{2}' Source: '{3}' {4}({5}) Stack trace: {6}";
         private static string LogException => "{0} Exception. Message: '{1}' Source: '{2}' {3}({4}) Stack trace: {5}";
         private static string ExceptionText => "Exception. Message: '{0}' Source: '{1}' Stack trace: {2}";

@@ -10,6 +10,7 @@ namespace BrataNo.Core.Logger.WindowsLogger
     public class FileLogger : BaseLogger
     {
         private string m_filePath;
+        private readonly object m_writeLock = new object();
 
         public FileLogger(string filePath)
         {
@@ -34,10 +35,11 @@ namespace BrataNo.Core.Logger.WindowsLogger
         }
 
         /// <summary>
-        /// Opens the file per call; concurrent callers may collide, since there is no lock.
+        /// Opens the file per call, one caller at a time.
         /// </summary>
         protected override void LogInner(object sender, String message, LogLevelType type)
         {
+            lock (m_writeLock)
             using (StreamWriter sr = new StreamWriter(m_filePath, true))
             {
                 sr.WriteLine(DateTime.Now.ToString() + "\t" + sender.GetType().ToString() + "\t" + type.ToString() + "\t" + message);

@@ -70,7 +70,7 @@ namespace BrataNo.Core.Modules.Loggers.WindowsLogger
                 catch (ArgumentException ex)
                 {
                     // Matching on the message text only works in the language that text is in.
-                    if (ex.Message != "Source " + m_logName + " already exists on the local computer.")
+                    if (ex.Message != "Source " + m_logSource + " already exists on the local computer.")
                     {
                         throw ex;
                     }
