@@ -118,7 +118,7 @@ namespace JallaTiaUpdaterService
             uint clientPID;
             try
             {
-                GetNamedPipeClientProcessId((IntPtr)pipeServer.SafePipeHandle.DangerousGetHandle(), out clientPID);
+                GetNamedPipeClientProcessId(pipeServer.SafePipeHandle.DangerousGetHandle(), out clientPID);
             }
             catch
             {
@@ -178,9 +178,9 @@ namespace JallaTiaUpdaterService
                         streamWriter.WriteLine("S2Service");
                         streamWriter.Flush();
 
-                        string parsedResult = streamReader.ReadLine();
+                        string message = streamReader.ReadLine();
 
-                        string response = Parse(parsedResult).GetAwaiter().GetResult();
+                        string response = Parse(message).GetAwaiter().GetResult();
                         streamWriter.WriteLine("Done");
                         streamWriter.Flush();
                         streamWriter.WriteLine(response);
@@ -352,9 +352,9 @@ namespace JallaTiaUpdaterService
                 Directory.CreateDirectory(directory);
                 DirectoryInfo di = new DirectoryInfo(directory);
 
-                foreach (FileInfo file1 in di.GetFiles())
+                foreach (FileInfo oldFile in di.GetFiles())
                 {
-                    file1.Delete();
+                    oldFile.Delete();
                 }
                 foreach (DirectoryInfo dir in di.GetDirectories())
                 {
@@ -383,67 +383,67 @@ namespace JallaTiaUpdaterService
             if (!string.IsNullOrEmpty(pMessage))
             {
                 var key = Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER");
-                var crypto = AesCrypto.AesDecrypt(Convert.FromBase64String(pMessage), key);
-                var str = Encoding.UTF8.GetString(crypto);
+                var decrypted = AesCrypto.AesDecrypt(Convert.FromBase64String(pMessage), key);
+                var json = Encoding.UTF8.GetString(decrypted);
 
-                MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(str));
+                MemoryStream ms = new MemoryStream(Encoding.Unicode.GetBytes(json));
                 DataContractJsonSerializer deserializer = new DataContractJsonSerializer(typeof(JsonAppCommands));
                 var appCommands = (JsonAppCommands)deserializer.ReadObject(ms);
 
-                EventLog.WriteEntry(EventLogCommon.S2UPDATER_SERVICE_LOG_SOURCE, "Received and parsing pipe message: " + str, EventLogEntryType.Information);
-                UpdaterContractService updaterContractServicea = new UpdaterContractService();
+                EventLog.WriteEntry(EventLogCommon.S2UPDATER_SERVICE_LOG_SOURCE, "Received and parsing pipe message: " + json, EventLogEntryType.Information);
+                UpdaterContractService updaterContractService = new UpdaterContractService();
 
                 if (appCommands.setUpCitrixRegistry)
                 {
-                    if (updaterContractServicea.SetUpCitrixRegistry())
+                    if (updaterContractService.SetUpCitrixRegistry())
                         response = "true";
                 }
 
                 if (appCommands.killAllAuthManSvr)
                 {
-                    if (updaterContractServicea.KillAllAuthManSvr())
+                    if (updaterContractService.KillAllAuthManSvr())
                         response = "true";
                 }
 
                 if (appCommands.saveBaseUrl != null)
                 {
-                    if (updaterContractServicea.SaveBaseUrl(appCommands.saveBaseUrl))
+                    if (updaterContractService.SaveBaseUrl(appCommands.saveBaseUrl))
                         response = "true";
                 }
 
                 if (appCommands.installVmware != null)
                 {
                     String path = CopyFileToSecureLocation(appCommands.installVmware);
-                    response = await VerifyAndInstallFile(updaterContractServicea.InstallVmware, path);
+                    response = await VerifyAndInstallFile(updaterContractService.InstallVmware, path);
                 }
 
                 if (appCommands.installParallels != null)
                 {
                     String path = CopyFileToSecureLocation(appCommands.installParallels);
-                    response = await VerifyAndInstallFile(updaterContractServicea.InstallParallels, path);
+                    response = await VerifyAndInstallFile(updaterContractService.InstallParallels, path);
                 }
 
                 if (appCommands.installPlayer != null)
                 {
                     String path = CopyFileToSecureLocation(appCommands.installPlayer);
-                    response = await VerifyAndInstallFile(updaterContractServicea.InstallPlayer, path);
+                    response = await VerifyAndInstallFile(updaterContractService.InstallPlayer, path);
                 }
 
                 if (appCommands.updatePlayer != null)
                 {
                     String path = CopyFileToSecureLocation(appCommands.updatePlayer);
-                    response = await VerifyAndInstallFile(updaterContractServicea.UpdatePlayer, path);
+                    response = await VerifyAndInstallFile(updaterContractService.UpdatePlayer, path);
                 }
 
                 if (appCommands.installRemoteDesktop != null)
                 {
                     String path = CopyFileToSecureLocation(appCommands.installRemoteDesktop);
-                    response = await VerifyAndInstallFile(updaterContractServicea.InstallRemoteDesktop, path);
+                    response = await VerifyAndInstallFile(updaterContractService.InstallRemoteDesktop, path);
                 }    
 
                 if (appCommands.generateAndSaveGuid)
                 {
-                    if (updaterContractServicea.GenerateAndSaveGuid())
+                    if (updaterContractService.GenerateAndSaveGuid())
                         response = "true";
                 }
 
@@ -451,42 +451,42 @@ namespace JallaTiaUpdaterService
                 {
 
                     if (appCommands.installFilePackage.packageFolder != null && appCommands.installFilePackage.installationFolder != null)
-                        response = updaterContractServicea.InstallFilePackage(appCommands.installFilePackage.packageFolder, appCommands.installFilePackage.installationFolder).ToString();
+                        response = updaterContractService.InstallFilePackage(appCommands.installFilePackage.packageFolder, appCommands.installFilePackage.installationFolder).ToString();
                 }
 
                 if (appCommands.saveInstitutionIdAndUrl != null)
                 {
                     if (appCommands.saveInstitutionIdAndUrl.institutionId != null && appCommands.saveInstitutionIdAndUrl.baseUrl != null)
                     {
-                        if (updaterContractServicea.SaveInstitutionIdAndUrl(appCommands.saveInstitutionIdAndUrl.institutionId, appCommands.saveInstitutionIdAndUrl.baseUrl))
+                        if (updaterContractService.SaveInstitutionIdAndUrl(appCommands.saveInstitutionIdAndUrl.institutionId, appCommands.saveInstitutionIdAndUrl.baseUrl))
                             response = "true";
                     }
                 }
 
                 if(appCommands.updateVersion != null)
                 {
-                    updaterContractServicea.UpdateVersion(appCommands.updateVersion);
+                    updaterContractService.UpdateVersion(appCommands.updateVersion);
                     response = "1";
                 }
 
                 if(appCommands.uninstallUpgradeApp == true)
                 {
-                    response = updaterContractServicea.UninstallUpgradeApp().ToString();
+                    response = updaterContractService.UninstallUpgradeApp().ToString();
                 }
 
                 if (appCommands.generateAndSavePort != null)
                 {
-                    response = updaterContractServicea.GenerateAndSavePort(appCommands.generateAndSavePort.userSid, appCommands.generateAndSavePort.startPort).ToString();
+                    response = updaterContractService.GenerateAndSavePort(appCommands.generateAndSavePort.userSid, appCommands.generateAndSavePort.startPort).ToString();
                 }
 
                 if (appCommands.deletePortAssociation != null)
                 {
-                    updaterContractServicea.DeletePortAssociation(appCommands.deletePortAssociation);
+                    updaterContractService.DeletePortAssociation(appCommands.deletePortAssociation);
                 }                
                 
                 if (appCommands.refreshPortAssociationAccessTime != null)
                 {
-                    updaterContractServicea.RefreshPortAssociationAccessTime(appCommands.refreshPortAssociationAccessTime);
+                    updaterContractService.RefreshPortAssociationAccessTime(appCommands.refreshPortAssociationAccessTime);
                 }
             }
             else
@@ -550,7 +550,7 @@ namespace JallaTiaUpdaterService
 
                 if (len > UInt16.MaxValue)
                 {
-                    len = (int)UInt16.MaxValue;
+                    len = UInt16.MaxValue;
                 }
                 ioStream.WriteByte((byte)(len / 256));
                 ioStream.WriteByte((byte)(len & 255));

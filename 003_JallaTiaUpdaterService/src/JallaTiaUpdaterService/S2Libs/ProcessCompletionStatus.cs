@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace JallaTiaUpdaterService.S2Libs
 {
     // These ProcessCompletion values match the values from MSI exact error codes (except -101
