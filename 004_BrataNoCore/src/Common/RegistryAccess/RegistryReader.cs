@@ -95,8 +95,7 @@ namespace BrataNo.Core.Common.RegistryAccess
 
         private static string ReadFromView(RegistryView view, string key, string property)
         {
-            string result = null;
-            result = Read(RegistryHive.LocalMachine, view, key, property);
+            string result = Read(RegistryHive.LocalMachine, view, key, property);
             if (result != null)
             {
                 return result;
@@ -113,11 +112,11 @@ namespace BrataNo.Core.Common.RegistryAccess
         /// </summary>
         private static string Read(RegistryHive root, RegistryView view, string key, string property)
         {
-            using(RegistryKey lm = RegistryKey.OpenBaseKey(root, view))
+            using(RegistryKey baseKey = RegistryKey.OpenBaseKey(root, view))
             {
-                if (lm != null)
+                if (baseKey != null)
                 {
-                    using(RegistryKey rk = lm.OpenSubKey(key))
+                    using(RegistryKey rk = baseKey.OpenSubKey(key))
                     {
                         if (rk != null)
                         {

@@ -95,7 +95,7 @@ namespace BrataNo.Core.RequestClient.Program
                 // Create a UDP client.  
                 using UdpClient client = new UdpClient();
 
-                EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Port number: " + port.ToString(), EventLogEntryType.Information);
+                EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Port number: " + port.ToString(), EventLogEntryType.Information);
 
                 // Connect to the local host  
                 var endPoint = new IPEndPoint(IPAddress.Loopback, port);
@@ -121,7 +121,7 @@ namespace BrataNo.Core.RequestClient.Program
                         
                         if (enableARPDelay.Equals("1"))
                         {
-                            EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Sending empty UDP message to the client. Making ARP to queues it.", EventLogEntryType.Information);
+                            EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Sending empty UDP message to the client. Making ARP to queues it.", EventLogEntryType.Information);
 
                             // Send dummy part one message to the client
                             Send(client, "");
@@ -133,7 +133,7 @@ namespace BrataNo.Core.RequestClient.Program
                 }
                 catch (Exception x)
                 {
-                    EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Error reading registry / Sending empty UDP message. Exception message: " + x.Message, EventLogEntryType.Warning);
+                    EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Error reading registry / Sending empty UDP message. Exception message: " + x.Message, EventLogEntryType.Warning);
                 }
 
                 // Send the data through the socket.  
@@ -145,7 +145,7 @@ namespace BrataNo.Core.RequestClient.Program
            }
             catch (Exception e)
             {
-                EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, e.ToString(), EventLogEntryType.Error);
+                EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, e.ToString(), EventLogEntryType.Error);
             }
 
         }
@@ -163,14 +163,14 @@ namespace BrataNo.Core.RequestClient.Program
                 // Complete the connection.  
                 client.EndConnect(ar);
 
-                EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Socket connected to " + client.RemoteEndPoint.ToString(), EventLogEntryType.Information);
+                EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Socket connected to " + client.RemoteEndPoint.ToString(), EventLogEntryType.Information);
 
                 // Signal that the connection has been made.  
                 connectDone.Set();
             }
             catch (Exception e)
             {
-                EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, e.ToString(), EventLogEntryType.Error);
+                EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, e.ToString(), EventLogEntryType.Error);
                 connectDone.Set();
             }
         }
@@ -204,7 +204,7 @@ namespace BrataNo.Core.RequestClient.Program
             string logonSid = Utilities.LogonSid.GetLogonSid.getLogonSid();
             byte[] byteData = Encoding.UTF8.GetBytes(data + "username:" + logonSid + "<EOF>");
 
-            EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Sending request to user : " + name + " with user session ID : " + logonSid, EventLogEntryType.Information);
+            EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Sending request to user : " + name + " with user session ID : " + logonSid, EventLogEntryType.Information);
 
             // Send the data to the remote device.  
             client.Send(byteData, byteData.Length);
@@ -222,14 +222,14 @@ namespace BrataNo.Core.RequestClient.Program
 
                 // Complete sending the data to the remote device.  
                 int bytesSent = client.EndSend(ar);
-                EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Sent " + bytesSent + " bytes to server.", EventLogEntryType.Information);
+                EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Sent " + bytesSent + " bytes to server.", EventLogEntryType.Information);
 
                 // Signal that all bytes have been sent.  
                 sendDone.Set();
             }
             catch (Exception e)
             {
-                EventLog.WriteEntry(Common.EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, e.ToString(), EventLogEntryType.Error);
+                EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, e.ToString(), EventLogEntryType.Error);
             }
         }
     }

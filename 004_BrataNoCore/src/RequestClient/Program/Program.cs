@@ -87,7 +87,7 @@ namespace BrataNo.Core.RequestClient.Program
                     // 1200 tries is about 120 seconds before the request is logged as lost.
                     while (!File.Exists(lockFile))
                     {
-                        System.Threading.Thread.Sleep(100);
+                        Thread.Sleep(100);
 
                         // GetLockFile returns null while no match exists; File.Exists(null) is
                         // false, so the loop keeps polling.
@@ -171,16 +171,16 @@ namespace BrataNo.Core.RequestClient.Program
         /// </summary>
         public static bool CheckAppRunning(string processName)
         {
-            Process[] p = Process.GetProcessesByName(processName);
+            Process[] processes = Process.GetProcessesByName(processName);
 
-            if (p.Length != 0)
+            if (processes.Length != 0)
             {
                 Process curProcess = Process.GetCurrentProcess();
                 string curLogonSid = Utilities.LogonSid.GetLogonSid.getLogonSid();
 
                 EventLog.WriteEntry(EventLoggerCommons.S2REQUESTCLIENT_LOG_SOURCE, "Current process: " + curProcess.Id + " with sessionId: " + curProcess.SessionId + " and logon SID: " + curLogonSid, EventLogEntryType.Information);
 
-                foreach (Process process in p)
+                foreach (Process process in processes)
                 {
                     try
                     {
