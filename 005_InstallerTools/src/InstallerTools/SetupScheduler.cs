@@ -18,12 +18,12 @@ namespace InstallerTools
     public class SetupScheduler : Installer
     {
         public const string xmlUpdater = "S2Updater.xml";
-        public const string s2updater = "Elmerix Updater Task";
-        public const string s2UpdaterTask = "JallaTiaUpdater.exe";
-        public const string s2startup = "Elmerix Request Client Startup Task";
-        public const string s2startupOld = "Elmerix Startup Task";
+        public const string s2UpdaterTaskName = "Elmerix Updater Task";
+        public const string s2UpdaterExecutable = "JallaTiaUpdater.exe";
+        public const string s2StartupTaskName = "Elmerix Request Client Startup Task";
+        public const string s2StartupTaskNameOld = "Elmerix Startup Task";
         public const string xmlStartup = "S2Startup.xml";
-        public const string s2StartupTask = "JallaTiaLauncher.exe";
+        public const string s2StartupExecutable = "JallaTiaLauncher.exe";
         public static readonly string divider = Path.DirectorySeparatorChar.ToString();
         public const string taskScheduler = "schtasks.exe";
         public const string commandNode = "//command:Command";
@@ -35,27 +35,27 @@ namespace InstallerTools
             base.Install(savedState);
             string path = Path.GetDirectoryName(Context.Parameters["assemblypath"]);
             string sourcePath = path + divider + xmlUpdater;
-            string taskPath = path + divider + s2UpdaterTask;
+            string taskPath = path + divider + s2UpdaterExecutable;
             // The XML file is changed in place, so the installed copy keeps the paths and start
             // time written here.
             CustomiseScheduleCommand(sourcePath, taskPath, false);
-            AddTask(sourcePath, s2updater);
+            AddTask(sourcePath, s2UpdaterTaskName);
             sourcePath = path + divider + xmlStartup;
-            taskPath = path + divider + s2StartupTask;
+            taskPath = path + divider + s2StartupExecutable;
             CustomiseScheduleCommand(sourcePath, taskPath, false);
-            AddTask(sourcePath, s2startup);
+            AddTask(sourcePath, s2StartupTaskName);
             // Removes the task under its older name so an upgrade does not leave two startup
             // tasks.
-            RemoveTask(s2startupOld);
+            RemoveTask(s2StartupTaskNameOld);
         }
 
 
         public override void Uninstall(System.Collections.IDictionary savedState)
         {
             base.Uninstall(savedState);
-            RemoveTask(s2updater);
-            RemoveTask(s2startup);
-            RemoveTask(s2startupOld);
+            RemoveTask(s2UpdaterTaskName);
+            RemoveTask(s2StartupTaskName);
+            RemoveTask(s2StartupTaskNameOld);
         }
 
         /// <summary>
@@ -107,14 +107,14 @@ namespace InstallerTools
             }
         }
 
-        private void AddTask(string task, string taskName)
+        private void AddTask(string taskXmlPath, string taskName)
         {
             using Process process = new Process();
             process.StartInfo.FileName = taskScheduler;
 
             // /f replaces an existing task of the same name, so re-install overwrites rather than
             // fails; the exit code is not checked.
-            process.StartInfo.Arguments = "/create /tn \"" + taskName + "\" /xml \"" + task + "\" /f";
+            process.StartInfo.Arguments = "/create /tn \"" + taskName + "\" /xml \"" + taskXmlPath + "\" /f";
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.Start();
             process.WaitForExit();
