@@ -354,7 +354,7 @@ namespace S2Updater.UserInterface
                 InvokeInGuiThread(() => HideUpdateScreen());
 
                 // 3. Restart the main application window
-                var startStatus = m_processManager.StartProcess(S2AppManagerProcessExec, GetRegistryProperty(InstallDirProperty));
+                m_processManager.StartProcess(S2AppManagerProcessExec, GetRegistryProperty(InstallDirProperty));
                 // Only a non-empty server version is reported to the service.
                 if (!String.IsNullOrEmpty(m_webStream.Version))
                 {
@@ -401,7 +401,7 @@ namespace S2Updater.UserInterface
             VerifyAndStartDownload();
 
             // Usually false here, since VerifyAndStartDownload returns at its first await.
-            if ((m_worker.CancellationPending == true))
+            if (m_worker.CancellationPending)
             {
                 e.Cancel = true;
                 return;
@@ -459,7 +459,7 @@ namespace S2Updater.UserInterface
             // Perform a time consuming operation and report progress.
             UnpackUpdatePackage();
 
-            if ((m_worker.CancellationPending == true))
+            if (m_worker.CancellationPending)
             {
                 e.Cancel = true;
                 return;

@@ -254,7 +254,7 @@ namespace S2Updater.UserInterface
             get { return this.m_languageData.CloseButton; }
         }
 
-        public string restartWindowsButtonText
+        public string RestartWindowsButtonText
         {
             get { return this.m_languageData.RestartWindowsButton; }
         }

@@ -89,18 +89,18 @@ namespace Utilities.Http
                     // already returned above. The else branch below therefore never runs.
                     if (response.IsSuccessStatusCode)
                     {
-                        var responseStream = await response.Content.ReadAsStringAsync();
-                        Logger.LogInformation(this, "Read server response: '" + responseStream + "'");
+                        var responseText = await response.Content.ReadAsStringAsync();
+                        Logger.LogInformation(this, "Read server response: '" + responseText + "'");
 
                         // An empty body is logged and the method falls through to return the
                         // unfilled result object, not null.
-                        if (!responseStream.Equals(string.Empty))
+                        if (!responseText.Equals(string.Empty))
                         {
                             JsonLaunchServerResponse responseWrapper = null;
 
                             try
                             {
-                                responseWrapper = JsonSerializer.DeserializeResponse<JsonLaunchServerResponse>(Encoding.UTF8.GetBytes(responseStream));
+                                responseWrapper = JsonSerializer.DeserializeResponse<JsonLaunchServerResponse>(Encoding.UTF8.GetBytes(responseText));
                             }
                             catch
                             {
@@ -200,18 +200,18 @@ namespace Utilities.Http
                 
                 if (response.IsSuccessStatusCode)
                 {
-                    var responseStream = await response.Content.ReadAsStringAsync();
+                    var responseText = await response.Content.ReadAsStringAsync();
                     
                     //remove RDP file contents from logs
-                    Logger.LogInformation(this, "Read server response: '" + ObfuscatorUtility.Obfuscate(responseStream) + "'");
+                    Logger.LogInformation(this, "Read server response: '" + ObfuscatorUtility.Obfuscate(responseText) + "'");
 
-                    if (!responseStream.Equals(string.Empty))
+                    if (!responseText.Equals(string.Empty))
                     {
                         JsonRemoteDesktopLaunchServerResponse responseWrapper = null;
 
                         try
                         {
-                            responseWrapper = JsonSerializer.DeserializeResponse<JsonRemoteDesktopLaunchServerResponse>(Encoding.UTF8.GetBytes(responseStream));
+                            responseWrapper = JsonSerializer.DeserializeResponse<JsonRemoteDesktopLaunchServerResponse>(Encoding.UTF8.GetBytes(responseText));
                         }
                         catch
                         {
@@ -592,9 +592,9 @@ namespace Utilities.Http
         /// </summary>
         private long GenerateTimestamp()
         {
-            var time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            var javaTimeSpan = DateTime.Now.ToUniversalTime().Subtract(time);
-            return Convert.ToInt64(Math.Round(javaTimeSpan.TotalSeconds));
+            var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var sinceEpoch = DateTime.Now.ToUniversalTime().Subtract(epoch);
+            return Convert.ToInt64(Math.Round(sinceEpoch.TotalSeconds));
         }
 
         /// <summary>
@@ -610,10 +610,9 @@ namespace Utilities.Http
             }
 
             var returnValue = new byte[data.Length/2];
-            var chars = data.ToCharArray();
             var j = 0;
 
-            for (int i = 0; i < chars.Length; i = i + 2)
+            for (int i = 0; i < data.Length; i = i + 2)
             {
                 returnValue[j] = Convert.ToByte(data.Substring(i, 2), 16);
                 j++;
@@ -661,10 +660,10 @@ namespace Utilities.Http
                     return null;
                 }
 
-                var responseStream = await response.Content.ReadAsStringAsync();
-                Logger.LogInformation(this, "Server response to request is : " + responseStream);
+                var responseText = await response.Content.ReadAsStringAsync();
+                Logger.LogInformation(this, "Server response to request is : " + responseText);
 
-                if (string.IsNullOrEmpty(responseStream))
+                if (string.IsNullOrEmpty(responseText))
                 {
                     Logger.LogError(this, "Server returned empty response.");
 
@@ -675,7 +674,7 @@ namespace Utilities.Http
 
                 try
                 {
-                    responseWrapper = JsonSerializer.DeserializeResponse<T>(Encoding.UTF8.GetBytes(responseStream));
+                    responseWrapper = JsonSerializer.DeserializeResponse<T>(Encoding.UTF8.GetBytes(responseText));
                 }
                 catch
                 {
@@ -693,7 +692,7 @@ namespace Utilities.Http
 
                 return new ResponseWrapperClass<T>()
                            {
-                               RawResponse = responseStream,
+                               RawResponse = responseText,
                                Response = responseWrapper
                            };
             }
@@ -718,10 +717,10 @@ namespace Utilities.Http
                     return null;
                 }
 
-                var responseStream = await response.Content.ReadAsStringAsync();
-                Logger.LogInformation(this, "Server response to request is : " + responseStream);
+                var responseText = await response.Content.ReadAsStringAsync();
+                Logger.LogInformation(this, "Server response to request is : " + responseText);
 
-                if (string.IsNullOrEmpty(responseStream))
+                if (string.IsNullOrEmpty(responseText))
                 {
                     Logger.LogError(this, "Server returned empty response.");
 
@@ -732,7 +731,7 @@ namespace Utilities.Http
 
                 try
                 {
-                    responseWrapper = JsonSerializer.DeserializeResponse<T>(Encoding.UTF8.GetBytes(responseStream));
+                    responseWrapper = JsonSerializer.DeserializeResponse<T>(Encoding.UTF8.GetBytes(responseText));
                 }
                 catch
                 {
@@ -750,7 +749,7 @@ namespace Utilities.Http
 
                 return new ResponseWrapperClass<T>()
                        {
-                           RawResponse = responseStream,
+                           RawResponse = responseText,
                            Response = responseWrapper
                        };
             }

@@ -47,11 +47,11 @@ namespace Utilities.Json
             string tempFilePath = Path.GetTempPath();
 
             string citrixDataJson = JsonConvert.SerializeObject(citrixCommandLaunchLines);
-            var encryptedCtixData = AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(citrixDataJson), Encoding.UTF8.GetBytes("<encryption-key>"));
-            File.WriteAllText(tempFilePath + "s2citixdata", Convert.ToBase64String(encryptedCtixData));
+            var encryptedCitrixData = AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(citrixDataJson), Encoding.UTF8.GetBytes("<encryption-key>"));
+            File.WriteAllText(tempFilePath + "s2citixdata", Convert.ToBase64String(encryptedCitrixData));
 
-            var encriptedLauncher = AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(selfServiceLauncher), Encoding.UTF8.GetBytes("<encryption-key>"));
-            File.WriteAllText(tempFilePath + "s2citrixlauncher", Convert.ToBase64String(encriptedLauncher));
+            var encryptedLauncher = AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(selfServiceLauncher), Encoding.UTF8.GetBytes("<encryption-key>"));
+            File.WriteAllText(tempFilePath + "s2citrixlauncher", Convert.ToBase64String(encryptedLauncher));
         }
 
         /// <summary>

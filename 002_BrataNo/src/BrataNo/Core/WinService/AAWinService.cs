@@ -42,19 +42,19 @@ namespace BrataNo.Core.WinService
             stream.Close();
             // The key bytes are the UTF-8 encoding of this literal, so the service side must use
             // the same string.
-            String x = Convert.ToBase64String(AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(jsonStr), Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER")));
+            String base64EncryptedJson = Convert.ToBase64String(AesCrypto.AesEncrypt(Encoding.UTF8.GetBytes(jsonStr), Encoding.UTF8.GetBytes("PIPE_KEY_PLACEHOLDER")));
 
             if (!pipeClient.IsConnected)
                 pipeClient.Connect(3000);
             StreamReader sr = new StreamReader(pipeClient);
             StreamWriter sw = new StreamWriter(pipeClient);
 
-            string temp = sr.ReadLine();
-            if (temp == "S2Service")
+            string pipeServiceHeader = sr.ReadLine();
+            if (pipeServiceHeader == "S2Service")
             {
                 try
                 {
-                    sw.WriteLine(x);
+                    sw.WriteLine(base64EncryptedJson);
                     sw.Flush();
                 }
                 catch (Exception ex)
@@ -66,9 +66,9 @@ namespace BrataNo.Core.WinService
                   
                     // Lines before "Done" are skipped; the one line after it is the result. If the
                     // server closes first, ReadLine returns null and Equals throws.
-                    while (!temp.Equals("Done"))
+                    while (!pipeServiceHeader.Equals("Done"))
                     {
-                        temp = sr.ReadLine();
+                        pipeServiceHeader = sr.ReadLine();
                     }
                     readLine = sr.ReadLine();
                    
@@ -199,12 +199,12 @@ namespace BrataNo.Core.WinService
             return response;
         }
 
-        internal int InstallFilePackage(string m_packageFolder, string m_installationFolder)
+        internal int InstallFilePackage(string packageFolder, string installationFolder)
         {
             Int32 response = 0;
             appCommands.installFilePackage = new JsonFilePackageFolder();
-            appCommands.installFilePackage.packageFolder = m_packageFolder;
-            appCommands.installFilePackage.installationFolder = m_installationFolder;
+            appCommands.installFilePackage.packageFolder = packageFolder;
+            appCommands.installFilePackage.installationFolder = installationFolder;
             String responseStr = sendMessage(appCommands);
             try
             {
@@ -235,9 +235,9 @@ namespace BrataNo.Core.WinService
             return response;
         }
 
-        internal void UpdateVersion(string m_version)
+        internal void UpdateVersion(string version)
         {
-            appCommands.updateVersion = m_version;
+            appCommands.updateVersion = version;
             sendMessage(appCommands);
         }
 
@@ -287,20 +287,20 @@ namespace BrataNo.Core.WinService
             try
             {
 
-                using System.Diagnostics.Process p = new System.Diagnostics.Process()
+                using System.Diagnostics.Process msiInstaller = new System.Diagnostics.Process()
                 {
                     StartInfo = { FileName = "msiexec.exe", 
                                  Arguments = arguments}
                 };
 
-                p.Start();
-                p.WaitForExit();
-                int res = p.ExitCode;
-                switch (res)
+                msiInstaller.Start();
+                msiInstaller.WaitForExit();
+                int processResult = msiInstaller.ExitCode;
+                switch (processResult)
                 {
                     case 0:
                     case 3010:
-                        return res;
+                        return processResult;
                 }
                 return ProcessFailed;
             }
