@@ -219,12 +219,12 @@ namespace BrataNo.Core.WinService
             return success;
         }
 
-        internal int InstallFilePackage(string m_packageFolder, string m_installationFolder)
+        internal int InstallFilePackage(string packageFolder, string installationFolder)
         {
             int result = 0;
             appCommands.installFilePackage = new JsonFilePackageFolder();
-            appCommands.installFilePackage.packageFolder = m_packageFolder;
-            appCommands.installFilePackage.installationFolder = m_installationFolder;
+            appCommands.installFilePackage.packageFolder = packageFolder;
+            appCommands.installFilePackage.installationFolder = installationFolder;
             string stringResult = sendMessage(appCommands);
             try
             {
@@ -255,9 +255,9 @@ namespace BrataNo.Core.WinService
             return success;
         }
 
-        internal void UpdateVersion(string m_version)
+        internal void UpdateVersion(string version)
         {
-            appCommands.updateVersion = m_version;
+            appCommands.updateVersion = version;
             sendMessage(appCommands);
         }
 

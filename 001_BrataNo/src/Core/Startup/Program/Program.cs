@@ -13,7 +13,6 @@ using BrataNo.Core.Services.ComService;
 using BrataNo.Core.Services.DataRequestService;
 using BrataNo.Core.Services.DataTransferService;
 using BrataNo.Core.Services.DatabaseServiceFactory;
-using BrataNo.Core.Services.Factory;
 using BrataNo.Core.Services.LauncherServiceFactory;
 using BrataNo.Core.Services.ParallelsServiceFactory;
 using BrataNo.Core.Services.RemoteDesktopServiceFactory;
@@ -23,6 +22,7 @@ using BrataNo.Core.Session;
 using BrataNo.UserInterface.Containers;
 using BrataNo.UserInterface.Mediators;
 using BrataNo.UserInterface.Screens.Launcher;
+using Services.ComService;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -94,9 +94,9 @@ namespace BrataNo.Core.Startup.Program
             // lock files in place.
             try
             {
-                foreach (string tr in files)
+                foreach (string lockFile in files)
                 {
-                    File.Delete(tr);
+                    File.Delete(lockFile);
                 }
             }
             catch (Exception)
@@ -116,18 +116,18 @@ namespace BrataNo.Core.Startup.Program
                 // No language was loaded, hence we cannot run the app
                 return;
             }
-            IVerificationService verificationService = ((IFactory<IVerificationService>)new VerificationServiceFactory(configuration, logger)).Create();
+            IVerificationService verificationService = new VerificationServiceFactory(configuration, logger).Create();
             
-            ITransferService transferService = ((IFactory<ITransferService>)new DataTransferServiceFactory(configuration, logger)).Create();
-            IRequestService requestService = ((IFactory<IRequestService>)new DataRequestServiceFactory(configuration, logger)).Create();
-            ILauncherService launcherService = ((IFactory<ILauncherService>)new LauncherServiceFactory(configuration, logger)).Create();
-            IComService comService = ((IFactory<IComService>)new ComServiceFactory(configuration, logger)).Create();
-            global::Services.ComService.ISccmComService sccmComService = ((IFactory<global::Services.ComService.ISccmComService>)new SccmComServiceFactory(configuration, logger)).Create();
-            IVmwareService vmwareService = ((IFactory<IVmwareService>)new VmwareServiceFactory(configuration, logger)).Create();
-            IParallelsService parallelsService = ((IFactory<IParallelsService>)new ParallelsServiceFactory(configuration, logger)).Create();
-            ICitrixService citrixService = ((IFactory<ICitrixService>)new CitrixServiceFactory(configuration, logger)).Create();
-            IRemoteDesktopService remoteDesktopService = ((IFactory<IRemoteDesktopService>)new RemoteDesktopServiceFactory(configuration, logger)).Create();
-            IDatabaseService databaseService = ((IFactory<IDatabaseService>)new DatabaseServiceFactory(configuration, logger)).Create();
+            ITransferService transferService = new DataTransferServiceFactory(configuration, logger).Create();
+            IRequestService requestService = new DataRequestServiceFactory(configuration, logger).Create();
+            ILauncherService launcherService = new LauncherServiceFactory(configuration, logger).Create();
+            IComService comService = new ComServiceFactory(configuration, logger).Create();
+            ISccmComService sccmComService = new SccmComServiceFactory(configuration, logger).Create();
+            IVmwareService vmwareService = new VmwareServiceFactory(configuration, logger).Create();
+            IParallelsService parallelsService = new ParallelsServiceFactory(configuration, logger).Create();
+            ICitrixService citrixService = new CitrixServiceFactory(configuration, logger).Create();
+            IRemoteDesktopService remoteDesktopService = new RemoteDesktopServiceFactory(configuration, logger).Create();
+            IDatabaseService databaseService = new DatabaseServiceFactory(configuration, logger).Create();
             // The constructor order of the services must match the ServiceRegistry parameter
             // order.
             ServiceRegistry serviceRegistry = new ServiceRegistry(transferService, requestService, verificationService, launcherService, comService, sccmComService, vmwareService, parallelsService, citrixService, remoteDesktopService, databaseService);
@@ -208,7 +208,7 @@ namespace BrataNo.Core.Startup.Program
             // Dequeues until empty and ignores every exception.
             while (exceptions.Count() != 0)
             {
-                Exception exception = exceptions.Dequeue();
+                exceptions.Dequeue();
             }
         }
     }
