@@ -22,7 +22,7 @@ namespace BrataNo.Core.WinService
         /// the reply is only read after the server greets with "S2Service". Without that greeting
         /// nothing is sent and an empty string is returned.
         /// </summary>
-        private String sendMessage(JsonAppCommands appCommands)
+        private String SendMessage(JsonAppCommands appCommands)
         {
 
             using NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
@@ -86,7 +86,7 @@ namespace BrataNo.Core.WinService
         {
             bool response = true;
             appCommands.setUpCitrixRegistry = true;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
             return response;
         }
 
@@ -94,7 +94,7 @@ namespace BrataNo.Core.WinService
         {
             bool response = true;
             appCommands.killAllAuthManSvr = true;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
             return response;
         }
 
@@ -105,7 +105,7 @@ namespace BrataNo.Core.WinService
         {
        
             appCommands.saveBaseUrl = baseUrl;
-            String readLine = sendMessage(appCommands);
+            String readLine = SendMessage(appCommands);
             bool response;
             if (readLine.Equals("true"))
             {
@@ -125,7 +125,7 @@ namespace BrataNo.Core.WinService
         {
             Int32 response = 0;
             appCommands.installVmware = filePath;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -140,7 +140,7 @@ namespace BrataNo.Core.WinService
         {
             Int32 response = 0;
             appCommands.installParallels = filePath;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -156,7 +156,7 @@ namespace BrataNo.Core.WinService
         {
             Int32 response = 0;
             appCommands.installPlayer = filePath;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -171,7 +171,7 @@ namespace BrataNo.Core.WinService
         {
             Int32 response = 0;
             appCommands.updatePlayer = filePath;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -187,7 +187,7 @@ namespace BrataNo.Core.WinService
         {
             bool response = true;
             appCommands.generateAndSaveGuid = true;
-            String readLine = sendMessage(appCommands);
+            String readLine = SendMessage(appCommands);
             if (readLine.Equals("true") || !readLine.Equals("0"))
             {
                 response = true;
@@ -205,7 +205,7 @@ namespace BrataNo.Core.WinService
             appCommands.installFilePackage = new JsonFilePackageFolder();
             appCommands.installFilePackage.packageFolder = packageFolder;
             appCommands.installFilePackage.installationFolder = installationFolder;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -223,7 +223,7 @@ namespace BrataNo.Core.WinService
             appCommands.saveInstitutionIdAndUrl = new JsonInstitutionData();
             appCommands.saveInstitutionIdAndUrl.institutionId = institutionId;
             appCommands.saveInstitutionIdAndUrl.baseUrl = baseURL;
-            string readLine = sendMessage(appCommands);
+            string readLine = SendMessage(appCommands);
             if (readLine.Equals("true") || !readLine.Equals("0"))
             {
                 response = true;
@@ -238,14 +238,14 @@ namespace BrataNo.Core.WinService
         internal void UpdateVersion(string version)
         {
             appCommands.updateVersion = version;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
         }
 
         internal int UninstallUpgradeApp()
         {
             Int32 response = 0;
             appCommands.uninstallUpgradeApp = true;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -261,7 +261,7 @@ namespace BrataNo.Core.WinService
         {
             appCommands.installRemoteDesktop = filePath;
             int response;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -319,7 +319,7 @@ namespace BrataNo.Core.WinService
         {
             appCommands.generateAndSavePort = new JsonPortData() { userSid = userSid, startPort = startPort};
             Int32 response;
-            String responseStr = sendMessage(appCommands);
+            String responseStr = SendMessage(appCommands);
             try
             {
                 response = Int32.Parse(responseStr);
@@ -333,13 +333,13 @@ namespace BrataNo.Core.WinService
         public void DeletePortAssociation(String userSid)
         {
             appCommands.deletePortAssociation = userSid;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
             
         }
         public void RefreshPortAssociationAccessTime(String userSid)
         {
             appCommands.refreshPortAssociationAccessTime = userSid;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
         }
     }
 }
