@@ -10,7 +10,7 @@ namespace BrataNo.Core.Services
 
 
         /// <summary>
-        /// Generates open port for Cloudpaging Player streaming purposes. After the port is found the automaton also stores the association in the database.
+        /// Generates open port for Cloudpaging Player streaming purposes. After the port is found the service also stores the association in the database.
         /// </summary>
         /// <param name="userSid">User id.</param>
         int GenerateAndSavePort(string userSid, int startPort);

@@ -35,7 +35,7 @@ namespace BrataNo.Core.WinService
         {
         }
 
-        string sendMessage(JsonAppCommands appCommands)
+        string SendMessage(JsonAppCommands appCommands)
         {
             // A new pipe connection is made per message, and it is closed when the call ends.
             using NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", "S2ServicePipe", PipeDirection.InOut, PipeOptions.None);
@@ -106,7 +106,7 @@ namespace BrataNo.Core.WinService
             // Always returns true whatever the service replies.
             bool success = true;
             appCommands.setUpCitrixRegistry = true;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
             return success;
 
         }
@@ -115,7 +115,7 @@ namespace BrataNo.Core.WinService
         {
             bool success = true;
             appCommands.killAllAuthManSvr = true;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
             return success;
           
         }
@@ -124,7 +124,7 @@ namespace BrataNo.Core.WinService
         {
             bool success;
             appCommands.saveBaseUrl = baseUrl;
-            string result = sendMessage(appCommands);
+            string result = SendMessage(appCommands);
             // Only the service's "true" gives true; "0" or no reply, when the service did not
             // greet, gives false.
             if (result.Equals("true"))
@@ -142,7 +142,7 @@ namespace BrataNo.Core.WinService
         {
             int result = 0;
             appCommands.installVmware = filePath;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 // A non-numeric or empty reply is read as ProcessFailed.
@@ -159,7 +159,7 @@ namespace BrataNo.Core.WinService
         {
             int result = 0;
             appCommands.installParallels = filePath;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -175,7 +175,7 @@ namespace BrataNo.Core.WinService
         {
             int result = 0;
             appCommands.installPlayer = filePath;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -191,7 +191,7 @@ namespace BrataNo.Core.WinService
         {
             int result = 0;
             appCommands.updatePlayer = filePath;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -207,7 +207,7 @@ namespace BrataNo.Core.WinService
         {
             bool success = true;
             appCommands.generateAndSaveGuid = true;
-            string result = sendMessage(appCommands);
+            string result = SendMessage(appCommands);
             if (result.Equals("true") || !result.Equals("0"))
             {
                 success = true;
@@ -225,7 +225,7 @@ namespace BrataNo.Core.WinService
             appCommands.installFilePackage = new JsonFilePackageFolder();
             appCommands.installFilePackage.packageFolder = packageFolder;
             appCommands.installFilePackage.installationFolder = installationFolder;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -243,7 +243,7 @@ namespace BrataNo.Core.WinService
             appCommands.saveInstitutionIdAndUrl = new JsonInstitutionData();
             appCommands.saveInstitutionIdAndUrl.institutionId = institutionId;
             appCommands.saveInstitutionIdAndUrl.baseUrl = baseURL;
-            string result = sendMessage(appCommands);
+            string result = SendMessage(appCommands);
             if (result.Equals("true") || !result.Equals("0"))
             {
                 success = true;
@@ -258,14 +258,14 @@ namespace BrataNo.Core.WinService
         internal void UpdateVersion(string version)
         {
             appCommands.updateVersion = version;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
         }
 
         internal int UninstallUpgradeApp()
         {
             int result = 0;
             appCommands.uninstallUpgradeApp = true;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -281,7 +281,7 @@ namespace BrataNo.Core.WinService
         {
             appCommands.installRemoteDesktop = filePath;
             int result;
-            string stringResult = sendMessage(appCommands);
+            string stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -348,7 +348,7 @@ namespace BrataNo.Core.WinService
         {
             appCommands.generateAndSavePort = new JsonPortData() {userSid = userSid, startPort = startPort };
             int result;
-            var stringResult = sendMessage(appCommands);
+            var stringResult = SendMessage(appCommands);
             try
             {
                 result = int.Parse(stringResult);
@@ -365,13 +365,13 @@ namespace BrataNo.Core.WinService
         public void DeletePortAssociation(string userSid)
         {
             appCommands.deletePortAssociation = userSid;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
         }
 
         public void RefreshPortAssociationAccessTime(string userSid)
         {
             appCommands.refreshPortAssociationAccessTime = userSid;
-            sendMessage(appCommands);
+            SendMessage(appCommands);
         }
     }
 }

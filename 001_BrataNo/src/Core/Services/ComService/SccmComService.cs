@@ -612,7 +612,7 @@ namespace BrataNo.Core.Services.ComService
                 ManagementScope scope = new ManagementScope("root\\ccm\\clientsdk");
                 // The application id is escaped because it is placed inside a quoted WQL literal.
                 SelectQuery query = new SelectQuery("CCM_Application", "Id = '" + EscapeWqlValue(m_currentLaunchParameters.ApplicationId) + "'");
-                ManagementObjectSearcher query1 = new ManagementObjectSearcher(scope, query);
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
 
                 ManagementOperationObserver appFoundObserver = new ManagementOperationObserver();
                 appFoundObserver.ObjectReady += InstalledApplicationFound;
@@ -620,12 +620,12 @@ namespace BrataNo.Core.Services.ComService
 
                 // The same constant gives a 10 second WMI timeout here, reused as seconds rather
                 // than as a count.
-                query1.Options.Timeout = new TimeSpan(0, 0, PROGRESSACTIONCOUNTER);
+                searcher.Options.Timeout = new TimeSpan(0, 0, PROGRESSACTIONCOUNTER);
                 // ReturnImmediately makes Get return without waiting, so results come through the
                 // observer.
-                query1.Options.ReturnImmediately = true ;
+                searcher.Options.ReturnImmediately = true ;
                 
-                query1.Get(appFoundObserver);
+                searcher.Get(appFoundObserver);
 
                 Logger.LogInformation(this, "Checking for installed application status");
                 // The worker thread stays busy for 30 seconds, which sets the poll interval and

@@ -289,8 +289,7 @@ namespace BrataNo.Core.Services.DataRequestService
 
         private void OnSocketRequestReceived(object sender, GenericEventArgs<string> e)
         {
-            string report = e.Value;
-            ProcessEncryptedMessage(report);
+            ProcessEncryptedMessage(e.Value);
         }
 
         private void OnPortAssignmentFailed(object sender, EventArgs e)
@@ -333,7 +332,7 @@ namespace BrataNo.Core.Services.DataRequestService
                     {
                         var jsonValidateRequest = (JsonValidateRequest)deserializedData;
                         var institutionid = jsonValidateRequest.RequestBody.InstitutionId;
-                        var returnurl = getBaseUrl(jsonValidateRequest.RequestBody.Parameters.ReturnUrl);
+                        var returnurl = GetBaseUrl(jsonValidateRequest.RequestBody.Parameters.ReturnUrl);
                         bool invalidateSession = false;
                         try
                         {
@@ -398,7 +397,7 @@ namespace BrataNo.Core.Services.DataRequestService
             }
         }
 
-        private string getBaseUrl(string fullUrl)
+        private string GetBaseUrl(string fullUrl)
         {
             var uri = new Uri(fullUrl);
 

@@ -76,9 +76,8 @@ namespace BrataNo.Core.Services.DataRequestService
                 return;
             }
 
-            int port;
+            int port = -1;
             int retryCount = 0;
-            port = -1;
             while (port == -1)
             {
                 Thread.Sleep(100);
@@ -120,8 +119,8 @@ namespace BrataNo.Core.Services.DataRequestService
             state.Client = newsock;
             state.EndPoint = ep;
 
-            string special = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string lckFile = Path.Combine(special, ProductInformation.CompanyName) + "\\" + "s2aa" + port.ToString() + "_" + GetLogonSid.getLogonSid() + ".lck";
+            string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string lckFile = Path.Combine(localAppData, ProductInformation.CompanyName) + "\\" + "s2aa" + port.ToString() + "_" + GetLogonSid.getLogonSid() + ".lck";
 
             FileStream fs = null;
 
@@ -162,17 +161,17 @@ namespace BrataNo.Core.Services.DataRequestService
         public void ReceiveCallback(IAsyncResult ar)
         {
             Logger.LogInformation(this, "Started receiving data from socket");
-            UdpState state = ((UdpState)(ar.AsyncState));
-            UdpClient u = state.Client;
-            IPEndPoint e = state.EndPoint;
+            UdpState state = (UdpState)ar.AsyncState;
+            UdpClient client = state.Client;
+            IPEndPoint endPoint = state.EndPoint;
 
-            Byte[] bytesReceived = u.EndReceive(ar, ref e);
+            Byte[] bytesReceived = client.EndReceive(ar, ref endPoint);
             if (bytesReceived.Length != 0)
             {
-                string receivedText = System.Text.Encoding.UTF8.GetString(bytesReceived);
+                string receivedText = Encoding.UTF8.GetString(bytesReceived);
                 ProcessIncomingMessage(receivedText);
             }
-            u.BeginReceive(ReceiveCallback, state);
+            client.BeginReceive(ReceiveCallback, state);
         }
 
         public void ProcessIncomingMessage(string message)

@@ -310,12 +310,12 @@ namespace BrataNo.UserInterface.Controllers.Validation
                 InvokeInGuiThread(this.SetGatheringDeviceInfoState);
                 Services.DataRequestService.GetVersioningData(true);
 
-                int dtimeout = 8000;
+                int timeoutMs = 8000;
                 while (Session.UpgradeResponse == null)
                 {
                     await Task.Delay(100);
-                    dtimeout -= 100;
-                    if (dtimeout < 0)
+                    timeoutMs -= 100;
+                    if (timeoutMs < 0)
                     {
                         break;
                     }
@@ -1095,7 +1095,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
                 if (wvdSubscriptions != null)
                 {
                     m_wvdInfo = new JsonWvdInfo();
-                    setWvdInfo(m_wvdInfo, wvdSubscriptions);
+                    SetWvdInfo(m_wvdInfo, wvdSubscriptions);
                 }
                 else
                 {
@@ -1134,12 +1134,12 @@ namespace BrataNo.UserInterface.Controllers.Validation
             try
             {
                 Logger.LogInformation(this, "Writing baseUrl to the registry: " + m_baseUrl);
-                bool rbOk = false;
+                bool succeeded = false;
                 using (BrataNo.Core.WinService.AAWinService winService = new BrataNo.Core.WinService.AAWinService())
                 {
-                    rbOk = winService.SaveBaseUrl(m_baseUrl);
+                    succeeded = winService.SaveBaseUrl(m_baseUrl);
                 }
-                if (!rbOk)
+                if (!succeeded)
                 {
                     Logger.LogWarning(this, "Failed to write base url to the registry.");
                 }
@@ -1684,12 +1684,12 @@ namespace BrataNo.UserInterface.Controllers.Validation
         private void KillAuthManSvr()
         {
             Logger.LogInformation(this, "Shutting down all AuthManSvr processes.");
-            bool rbOk = false;
+            bool succeeded = false;
             try
             {
                 using (BrataNo.Core.WinService.AAWinService winService = new BrataNo.Core.WinService.AAWinService())
                 {
-                    rbOk = winService.KillAllAuthManSvr();
+                    succeeded = winService.KillAllAuthManSvr();
                 }
             }
             catch (Exception e)
@@ -1698,7 +1698,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
             }
 
 
-            if (rbOk)
+            if (succeeded)
             {
                 Logger.LogInformation(this, "Shutting down all AuthManSvr processes successfully.");
             }
@@ -1710,12 +1710,12 @@ namespace BrataNo.UserInterface.Controllers.Validation
         private void WriteDownCitrixRegistryKeys()
         {
             Logger.LogInformation(this, "Writting Citrix registry...");
-            bool rbOk = false;
+            bool succeeded = false;
             try
             {
                 using (BrataNo.Core.WinService.AAWinService winService = new BrataNo.Core.WinService.AAWinService())
                 {
-                    rbOk = winService.SetUpCitrixRegistry();
+                    succeeded = winService.SetUpCitrixRegistry();
                 }
             }
             catch (Exception e)
@@ -1723,7 +1723,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
                 Logger.LogError(this, "Please make sure you've instaled the latest version of JallaTiaService. Error communictaing with service: " + e.Message);
             }
 
-            if (rbOk)
+            if (succeeded)
             {
                 Logger.LogInformation(this, "Citrix registry data written successfully.");
             }
@@ -1770,7 +1770,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
 
                 if (msSessionUrl != null && msResourcesUrl != null && msTokenServiceUrl != null && msTokenValidationUrl != null)
                 {
-                    Uri sessionUrl = new Uri((msSessionUrl));
+                    Uri sessionUrl = new Uri(msSessionUrl);
                     string host = sessionUrl.Host;
                     // Ignore all repeating hosts
                     if (m_citrixServersWeCareAboutDict.ContainsKey(host))
@@ -2325,7 +2325,7 @@ namespace BrataNo.UserInterface.Controllers.Validation
             return subscriptions;
         }
 
-        private void setWvdInfo(JsonWvdInfo wvdInfo, List<Subscriptions> subscriptions)
+        private void SetWvdInfo(JsonWvdInfo wvdInfo, List<Subscriptions> subscriptions)
         {
             var jsonWvdSubscriptionsList =
             new List<JsonWvdSubscriptions>(subscriptions.Count);

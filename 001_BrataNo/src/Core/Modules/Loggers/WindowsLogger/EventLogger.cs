@@ -52,7 +52,7 @@ namespace BrataNo.Core.Modules.Loggers.WindowsLogger
             // This will create the log in the Event Log if it does not exists yet
             m_logName = logName;
             m_logSource = logSource;
-            m_logLevel = BrataNo.Core.CommonTypes.Logger.LogLevelType.Information;
+            m_logLevel = DEFAULT_LOG_LEVEL;
             // Setting Source before the source is created in InitialiseLogger is fine, because
             // nothing is written until later.
             m_logger = new EventLog(m_logName);
@@ -89,10 +89,10 @@ namespace BrataNo.Core.Modules.Loggers.WindowsLogger
             try
             {
                 m_logPath = Path.Combine(APPDATA_LOG_PATH, BRATANO_LOG_PATH, BRATANO_LOG_NAME);
-                string sDir = Directory.GetParent(m_logPath).FullName;
-                if (!Directory.Exists(sDir))
+                string logDirectory = Directory.GetParent(m_logPath).FullName;
+                if (!Directory.Exists(logDirectory))
                 {
-                    Directory.CreateDirectory(sDir);
+                    Directory.CreateDirectory(logDirectory);
                 }
                 if (File.Exists(m_logPath))
                 {
