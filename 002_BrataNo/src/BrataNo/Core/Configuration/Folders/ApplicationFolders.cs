@@ -22,18 +22,18 @@ namespace BrataNo.Core.Configuration.Folders
         /// </summary>
         static ApplicationFolders()
         {
-            string appDataFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            ConfigurationFolderPath = System.IO.Path.Combine(appDataFolder, ProductInformation.CompanyName, ProductInformation.ProductName, ProductInformation.SoftwareVersion, DEFAULT_CONFIGURATION_FOLDER_NAME);
+            string appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            ConfigurationFolderPath = Path.Combine(appDataFolder, ProductInformation.CompanyName, ProductInformation.ProductName, ProductInformation.SoftwareVersion, DEFAULT_CONFIGURATION_FOLDER_NAME);
             ConfigurationFileName = DEFAULT_CONFIGURATION_NAME;
-            LanguageFolderPath = System.IO.Path.Combine(ConfigurationFolderPath, DEFAULT_LANGUAGE_FOLDER_NAME);
-            ApplicationTempFolder = System.IO.Path.Combine(appDataFolder, ProductInformation.CompanyName, ProductInformation.ProductName, ProductInformation.SoftwareVersion, DEFAULT_TEMP_FOLDER_NAME);
+            LanguageFolderPath = Path.Combine(ConfigurationFolderPath, DEFAULT_LANGUAGE_FOLDER_NAME);
+            ApplicationTempFolder = Path.Combine(appDataFolder, ProductInformation.CompanyName, ProductInformation.ProductName, ProductInformation.SoftwareVersion, DEFAULT_TEMP_FOLDER_NAME);
         }
 
         static public string ConfigurationFolderPath { get; private set; }
         static public string ConfigurationFileName { get; private set; }
         static public string ConfigurationFilePath
         {
-            get { return System.IO.Path.Combine(ConfigurationFolderPath, ConfigurationFileName); }
+            get { return Path.Combine(ConfigurationFolderPath, ConfigurationFileName); }
         }
         static public string LanguageFolderPath { get; private set; }
         static public string ApplicationTempFolder { get; set; }

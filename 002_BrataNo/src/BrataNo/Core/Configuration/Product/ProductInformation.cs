@@ -60,10 +60,8 @@ namespace BrataNo.Core.Configuration.Product
                     // minor 2. "4.2" leaves both at -1 and throws.
                     if (mCollection.Count > 2)
                     {
-                        int major = Int32.Parse(mCollection[0].Value);
-                        int minor = Int32.Parse(mCollection[1].Value);
-                        AssemblyMajorVersion = major;
-                        AssemblyMinorVersion = minor;
+                        AssemblyMajorVersion = Int32.Parse(mCollection[0].Value);
+                        AssemblyMinorVersion = Int32.Parse(mCollection[1].Value);
                     }
                     
                     if (AssemblyMajorVersion < 0 || AssemblyMinorVersion < 0)
