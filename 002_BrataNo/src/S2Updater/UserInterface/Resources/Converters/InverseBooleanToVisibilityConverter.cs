@@ -22,17 +22,17 @@ namespace S2Updater.UserInterface.Resources.Converters {
         /// <returns>A Visibility enum value.</returns>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
             // Null and non-boolean input count as false, so the element is Visible.
-            var val = false;
+            var collapse = false;
         
             if (value is bool) {
-                val = (bool)value;
+                collapse = (bool)value;
             }
             else if (value is bool?) {
                 var nullable = (bool?)value;
-                val = nullable.HasValue ? nullable.Value : false;
+                collapse = nullable.HasValue ? nullable.Value : false;
             }
             
-            return val ? Visibility.Collapsed : Visibility.Visible;
+            return collapse ? Visibility.Collapsed : Visibility.Visible;
         }
 
         /// <summary>
