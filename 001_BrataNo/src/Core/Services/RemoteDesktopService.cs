@@ -58,11 +58,11 @@ namespace BrataNo.Core.Services
 
                     bool needsUserVersionUpdate = false;
 
-                    string uninstallString = GetSID();
+                    string sid = GetSID();
 
-                    Logger.LogInformation(this, $"SID: {uninstallString}");
+                    Logger.LogInformation(this, $"SID: {sid}");
 
-                    var RDUserVersion = GetRemoteDesktopUserVersion(uninstallString);
+                    var RDUserVersion = GetRemoteDesktopUserVersion(sid);
 
                     if (!String.IsNullOrEmpty(RDUserVersion.Version))
                     {
@@ -188,9 +188,9 @@ namespace BrataNo.Core.Services
         {
             string version = GetRemoteDesktopVersion();
 
-            string uninstallString = GetSID();
+            string sid = GetSID();
 
-            var productData = GetRemoteDesktopUserVersion(uninstallString);
+            var productData = GetRemoteDesktopUserVersion(sid);
 
             if (String.IsNullOrEmpty(version) && productData.Version == string.Empty)
             {
@@ -273,9 +273,9 @@ namespace BrataNo.Core.Services
 
             bool needsUserVersionUpdate = false;
 
-            string uninstallString = GetSID();
+            string sid = GetSID();
 
-            var productData = GetRemoteDesktopUserVersion(uninstallString);
+            var productData = GetRemoteDesktopUserVersion(sid);
 
             if (!String.IsNullOrEmpty(productData.Version))
             {
@@ -347,7 +347,7 @@ namespace BrataNo.Core.Services
 
             String userVersion = string.Empty;
 
-            String uninsatllString = string.Empty;
+            String uninstallString = string.Empty;
 
             string[] properties = Common.RegistryAccess.RegistryReader.GetAllProperties(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UpgradeCodes\15E4D53F33F0C6248B8AE3FCA4BDCFF5");
 
@@ -357,7 +357,7 @@ namespace BrataNo.Core.Services
 
                 userVersion = Common.RegistryAccess.RegistryReader.ReadFromRegistry(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\" + SID + @"\Products\" + properties[0] + @"\InstallProperties", "DisplayVersion");
 
-                uninsatllString = Common.RegistryAccess.RegistryReader.ReadFromRegistry(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\" + SID + @"\Products\" + properties[0] + @"\InstallProperties", "UninstallString");
+                uninstallString = Common.RegistryAccess.RegistryReader.ReadFromRegistry(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\" + SID + @"\Products\" + properties[0] + @"\InstallProperties", "UninstallString");
             }
             else
             {
@@ -380,7 +380,7 @@ namespace BrataNo.Core.Services
                             {
                                 userVersion = key.GetValue("DisplayVersion")?.ToString();
 
-                                uninsatllString = key.GetValue("UninstallString")?.ToString();
+                                uninstallString = key.GetValue("UninstallString")?.ToString();
                             }
                         }
                     }
@@ -397,7 +397,7 @@ namespace BrataNo.Core.Services
             }
 
             data.Version = userVersion;
-            data.UninstallString = uninsatllString;
+            data.UninstallString = uninstallString;
             return data;
         }
         

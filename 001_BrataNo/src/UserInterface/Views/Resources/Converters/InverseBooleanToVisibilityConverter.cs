@@ -19,17 +19,17 @@ namespace BrataNo.UserInterface.Views.Resources.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool flag = false;
+            bool collapse = false;
             if (value is bool)
             {
-                flag = (bool)value;
+                collapse = (bool)value;
             }
             else if (value is bool?)
             {
                 bool? nullable = (bool?)value;
-                flag = nullable.HasValue ? nullable.Value : false;
+                collapse = nullable.HasValue ? nullable.Value : false;
             }
-            return flag ? Visibility.Collapsed : Visibility.Visible;
+            return collapse ? Visibility.Collapsed : Visibility.Visible;
         }
 
         /// <summary>
