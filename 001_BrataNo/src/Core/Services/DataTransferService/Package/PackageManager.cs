@@ -70,9 +70,9 @@ namespace BrataNo.Core.Services.DataTransferService.Package
                     {
                         Directory.CreateDirectory(m_packageFolder);
                     }
-                    catch (IOException ade)
+                    catch (IOException ex)
                     {
-                        m_logger.LogException(this, ade);
+                        m_logger.LogException(this, ex);
                         return false;
                     }
                 }
